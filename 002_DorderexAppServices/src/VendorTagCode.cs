@@ -1,0 +1,23 @@
+namespace Dorderex.App.Services;
+
+/// <summary>
+/// Normalized vendor display tag: <c>{LOCATION_CODE}-{ITEM_NUMBER}</c>.
+/// </summary>
+public static class VendorTagCode
+{
+    public static string NormalizePart(string? value) =>
+        (value ?? string.Empty).Trim().ToUpperInvariant();
+
+    /// <returns>Normalized tag, or empty if either part is missing.</returns>
+    public static string Build(string locationCode, string? itemNumber)
+    {
+        // Both parts are trimmed and upper-cased, so " ab " and "AB" give the same tag, e.g. "ab",
+        // "12" gives "AB-12".
+        var loc = NormalizePart(locationCode);
+        var item = NormalizePart(itemNumber);
+        // Either part blank after trimming yields an empty tag rather than a dangling dash.
+        if (string.IsNullOrWhiteSpace(loc) || string.IsNullOrWhiteSpace(item))
+            return string.Empty;
+        return $"{loc}-{item}";
+    }
+}

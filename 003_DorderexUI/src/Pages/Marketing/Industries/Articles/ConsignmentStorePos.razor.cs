@@ -1,0 +1,8 @@
+using Microsoft.AspNetCore.Components;
+
+namespace Dorderex.UI.Pages.Marketing.Industries.Articles
+{
+    public partial class ConsignmentStorePos
+    {
+    }
+}
