@@ -12,7 +12,7 @@ using Dorderex.Data.Entities;
 
 namespace Dorderex.App.Services
 {
-    public sealed class CartService
+    public sealed partial class CartService
     {
         private readonly IDbContextFactory<AppDbContext> _dbFactory;
         private System.Guid _workspaceId = System.Guid.Empty;
@@ -517,6 +517,131 @@ namespace Dorderex.App.Services
             return false;
         }
 
+
+        /// <summary>
+        /// Writes the cart as one sale with its items and payment rows under the next daily sale
+        /// number, takes the sold quantities off stock and clears the cart. A clash on the sale
+        /// number is retried with a fresh number.
+        /// </summary>
+        public async Task<(bool ok, string? err, long? saleId)> CompleteSaleAsync()
+        {
+            if (_workspaceId == System.Guid.Empty)
+                return (false, "Workspace not set.", null);
+
+            if (Lines.Count == 0 && ManualLines.Count == 0)
+                return (false, "Cart is empty.", null);
+
+            var totals = await ComputeTotalsAsync();
+            var payments = ResolvePaymentDrafts(totals.Total);
+
+            for (var attempt = 1; ; attempt++)
+            {
+                await using var db = await _dbFactory.CreateDbContextAsync();
+                await using var tx = await db.Database.BeginTransactionAsync();
+                var now = DateTime.UtcNow;
+                var paymentStatus = CleanPaymentText(PaymentStatus, "Paid");
+
+                var sale = new Sale
+                {
+                    WorkspaceId = _workspaceId,
+                    SaleNumber = await NextSaleNumberAsync(db, _workspaceId, now),
+                    SaleUtc = now,
+                    PaymentType = PaymentType,
+                    PaymentMethod = CleanPaymentText(PaymentMethod, "Cash"),
+                    PaymentProvider = CleanOptionalPaymentText(PaymentProvider),
+                    ExternalPaymentReference = CleanOptionalPaymentText(ExternalPaymentReference),
+                    PaymentStatus = paymentStatus,
+                    PaidUtc = paymentStatus == "Paid" ? now : null,
+                    Subtotal = totals.Subtotal,
+                    TaxTotal = totals.Tax,
+                    TipAmount = TipAmount,
+                    Total = totals.Total
+                };
+
+                foreach (var line in Lines)
+                {
+                    sale.Items.Add(new SaleItem
+                    {
+                        WorkspaceId = _workspaceId,
+                        ProductId = line.ProductId,
+                        VendorId = line.VendorId,
+                        LocationId = line.LocationId,
+                        BarcodeSnapshot = line.Barcode,
+                        NameSnapshot = line.Name,
+                        LookupCodeSnapshot = line.LookupCode,
+                        Quantity = line.Quantity,
+                        UnitPrice = line.UnitPrice,
+                        Taxable = line.Taxable,
+                        LineTotal = line.LineSubtotal,
+                        StandardCommissionPercentSnapshot = line.StandardCommissionPercentSnapshot,
+                        NoUploadExtraCommissionPercentSnapshot = line.NoUploadExtraCommissionPercentSnapshot,
+                        TotalCommissionPercentSnapshot = line.TotalCommissionPercentSnapshot,
+                        CommissionPercentSnapshot = line.CommissionPercentSnapshot,
+                        CommissionAmountSnapshot = CommissionAmount(line.LineSubtotal, line.CommissionPercentSnapshot),
+                        IsManualVendorItem = line.IsManualVendorItem
+                    });
+
+                    var product = await db.Products.FirstOrDefaultAsync(x => x.Id == line.ProductId && x.WorkspaceId == _workspaceId);
+                    if (product != null)
+                    {
+                        product.OnHand -= line.Quantity;
+                        product.QuantityOnHand -= line.Quantity;
+                    }
+                }
+
+                foreach (var line in ManualLines)
+                {
+                    sale.Items.Add(new SaleItem
+                    {
+                        WorkspaceId = _workspaceId,
+                        VendorId = line.VendorId,
+                        LocationId = line.LocationId,
+                        BarcodeSnapshot = "",
+                        NameSnapshot = line.Description,
+                        LookupCodeSnapshot = line.LocationCode,
+                        Quantity = line.Quantity,
+                        UnitPrice = line.UnitPrice,
+                        Taxable = line.Taxable,
+                        LineTotal = line.LineSubtotal,
+                        StandardCommissionPercentSnapshot = line.StandardCommissionPercent,
+                        NoUploadExtraCommissionPercentSnapshot = line.NoUploadExtraCommissionPercent,
+                        TotalCommissionPercentSnapshot = line.TotalCommissionPercent,
+                        CommissionPercentSnapshot = line.TotalCommissionPercent,
+                        CommissionAmountSnapshot = CommissionAmount(line.LineSubtotal, line.TotalCommissionPercent),
+                        IsManualVendorItem = line.IsManualVendorItem
+                    });
+                }
+
+                foreach (var payment in payments)
+                {
+                    sale.Payments.Add(new SalePayment
+                    {
+                        WorkspaceId = _workspaceId,
+                        PaymentType = payment.PaymentType,
+                        Amount = payment.Amount,
+                        CreatedUtc = now
+                    });
+                }
+
+                db.Sales.Add(sale);
+
+                try
+                {
+                    await db.SaveChangesAsync();
+                    await tx.CommitAsync();
+                }
+                catch (DbUpdateException ex) when (IsUniqueSaleNumberViolation(ex) && attempt < 3)
+                {
+                    continue;
+                }
+
+                Clear();
+                return (true, null, sale.Id);
+            }
+        }
+
+        private static decimal? CommissionAmount(decimal lineTotal, decimal? percent)
+            => percent is null ? null : decimal.Round(lineTotal * percent.Value / 100m, 2, MidpointRounding.AwayFromZero);
 
         public List<SalePaymentDraft> PaymentDrafts { get; } = new();
 

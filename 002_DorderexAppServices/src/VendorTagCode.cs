@@ -5,6 +5,12 @@ namespace Dorderex.App.Services;
 /// </summary>
 public static class VendorTagCode
 {
+    /// <summary>Shared location code for items on no booth.</summary>
+    public const string BoothNone = "000";
+
+    /// <summary>Location code of a vendor's own default spot, e.g. vendor 7 gives "V7".</summary>
+    public static string OwnDefaultLocationCode(int vendorId) => $"V{vendorId}";
+
     public static string NormalizePart(string? value) =>
         (value ?? string.Empty).Trim().ToUpperInvariant();
 

@@ -7,7 +7,7 @@ using Dorderex.Data.Entities;
 using Dorderex.Data.Entities.Licensing;
 using Dorderex.Data.Entities.Support;
 
-public sealed partial class AppDbContext(DbContextOptions<AppDbContext> options) : IdentityDbContext<ApplicationUser, IdentityRole, string>(options)
+public sealed partial class AppDbContext : IdentityDbContext<ApplicationUser, IdentityRole, string>
 {
     /// <summary>
     /// Maps the sales, licensing, download, sale-numbering and support tables; each Entity block

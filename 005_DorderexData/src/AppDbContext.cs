@@ -15,6 +15,14 @@ public sealed partial class AppDbContext : IdentityDbContext<ApplicationUser, Id
     /// </summary>
     public AppDbContext(DbContextOptions<AppDbContext> options) : base(options) { }
 
+    protected override void OnModelCreating(ModelBuilder modelBuilder)
+    {
+        base.OnModelCreating(modelBuilder);
+        ConfigureSalesAndLicensing(modelBuilder);
+        modelBuilder.Entity<WorkspaceOnboarding>().HasKey(x => x.WorkspaceId);
+        modelBuilder.Entity<SystemSetting>().HasKey(x => x.Key);
+    }
+
     /// <summary>
     /// Each set is an expression-bodied property over Set&lt;T&gt;(), so it is evaluated on every
     /// access and never null, unlike a settable DbSet auto-property.

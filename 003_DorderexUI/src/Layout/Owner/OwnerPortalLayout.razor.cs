@@ -72,6 +72,8 @@ namespace Dorderex.UI.Layout.Owner
             : "owner-shell owner-dorderex-shell";
 
         private Dorderex.App.Services.PublicWorkspaceContext? Market;
+        private bool IsPublicOwnerMode => Market is not null;
+        private bool IsPublicOwnerContext => IsPublicOwnerMode;
 
         private static readonly Dictionary<string, (string Title, string Subtitle)> PageMeta
             = new(StringComparer.OrdinalIgnoreCase)

@@ -29,6 +29,8 @@ public partial class OwnerPosLayout : LayoutComponentBase, IDisposable
 
     private ElementReference LayoutRef;
 
+    private bool IsPublicMode => Market is not null;
+
     private string LoadingCssClass =>
         IsPublicMode
             ? "st-loading-public"

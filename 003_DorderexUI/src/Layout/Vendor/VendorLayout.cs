@@ -424,6 +424,25 @@ public partial class VendorLayout : LayoutComponentBase, IDisposable
         }
     }
 
+    /// <summary>
+    /// In the branded portal, support goes to the market's inquiry email when it has one.
+    /// </summary>
+    private async Task LoadSupportHrefAsync()
+    {
+        SupportHref = "/support";
+        if (!IsPublicBrandedPortal || _vendorCtx == null)
+            return;
+
+        await using var db = await DbFactory.CreateDbContextAsync(_cts.Token);
+        var email = await db.Workspaces.AsNoTracking()
+            .Where(x => x.Id == _vendorCtx.WorkspaceId)
+            .Select(x => x.PublicInquiryEmail)
+            .FirstOrDefaultAsync(_cts.Token);
+
+        if (!string.IsNullOrWhiteSpace(email))
+            SupportHref = $"mailto:{email}";
+    }
+
     private async Task LoadPublicPortalContextAsync()
     {
         // Reset before resolving so a failed or slow lookup leaves the portal unbranded rather

@@ -550,7 +550,7 @@ public class Account : ComponentBase
 
             await using var db = await DbFactory.CreateDbContextAsync();
 
-            _user = await db.Users.AsNoTracking().FirstOrDefaultAsync(x => x.Id == userId);
+            _user = await UserManager.FindByIdAsync(userId);
 
             if (_user is null)
             {
@@ -992,10 +992,6 @@ public class Account : ComponentBase
                 return;
             }
 
-            // Changing the password updates the security stamp. Refreshing the sign-in reissues
-            // the cookie so the current session stays valid, as the help text promises.
-            await SignInManager.RefreshSignInAsync(_user);
-
             // ResetPasswordForm sets a "cleared" toast. The next line overwrites it, so the user
             // only sees the success message.
             ResetPasswordForm();
@@ -1107,10 +1103,9 @@ public class Account : ComponentBase
                 return;
             }
 
-            // Signing out happens only after the delete succeeded. forceLoad reloads the app, so
-            // no circuit state for the deleted user survives.
-            await SignInManager.SignOutAsync();
-            await NavigateWithLoadingAsync("/signup", "Redirecting.", forceLoad: true);
+            // Signing out happens only after the delete succeeded, through /logout: a circuit cannot
+            // change the auth cookie. forceLoad reloads the app, so no circuit state survives.
+            await NavigateWithLoadingAsync("/logout?returnUrl=/signup", "Redirecting.", forceLoad: true);
         }
         catch (Exception ex)
         {
@@ -1133,8 +1128,7 @@ public class Account : ComponentBase
 
         try
         {
-            await SignInManager.SignOutAsync();
-            await NavigateWithLoadingAsync("/login", "Signing out.", forceLoad: true);
+            await NavigateWithLoadingAsync("/logout", "Signing out.", forceLoad: true);
         }
         catch (Exception ex)
         {

@@ -3,8 +3,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.WebUtilities;
-using Dorderex.Core.Models.SaasTenants;
-using Dorderex.Core.Models.Subscriptions;
 using System.ComponentModel.DataAnnotations;
 using Dorderex.Data;
 using System.Net.Http.Json;

@@ -21,7 +21,7 @@ public partial class VendorProfile : ComponentBase
     [Parameter] public string? Slug { get; set; }
 
     private bool IsLoading = true;
-    private Vendor? Vendor;
+    private Dorderex.Data.Entities.Vendor? Vendor;
     private List<Product> Products = new();
     private List<Location> AssignedLocations = new();
     private List<PublicEvent> UpcomingEvents = new();

@@ -90,6 +90,15 @@ public sealed class AuthController : Controller
         [FromForm(Name = "confirmPassword")] public string ConfirmPassword { get; set; } = "";
     }
 
+    public sealed class SetupForm
+    {
+        public string StoreName { get; set; } = "";
+        public string Email { get; set; } = "";
+        public string Username { get; set; } = "";
+        public string Password { get; set; } = "";
+        public string ConfirmPassword { get; set; } = "";
+    }
+
     private readonly UserManager<ApplicationUser> _users;
     private readonly SignInManager<ApplicationUser> _signIn;
     private readonly RoleManager<IdentityRole> _roles;
@@ -951,6 +960,53 @@ public sealed class AuthController : Controller
             ["userId"] = userId,
             ["token"] = encodedToken
         });
+    }
+
+    /// <summary>
+    /// First run from /setup: creates the store and its first Admin, then signs that Admin in.
+    /// </summary>
+    [HttpPost("/setup/finish")]
+    [ValidateAntiForgeryToken]
+    public async Task<IActionResult> FinishSetup([FromForm] SetupForm form)
+    {
+        if (!string.Equals(form.Password, form.ConfirmPassword, StringComparison.Ordinal))
+            return Redirect("/setup?e=" + Uri.EscapeDataString("Passwords do not match."));
+
+        Guid workspaceId;
+        try
+        {
+            workspaceId = await _provisioner.CreateWorkspaceShellAsync(form.StoreName, "");
+        }
+        catch (Exception ex)
+        {
+            return Redirect("/setup?e=" + Uri.EscapeDataString(ex.Message));
+        }
+
+        var user = new ApplicationUser { UserName = form.Username.Trim(), Email = form.Email.Trim(), WorkspaceId = workspaceId };
+        var create = await _users.CreateAsync(user, form.Password);
+        if (!create.Succeeded)
+        {
+            await _provisioner.DeleteWorkspaceShellAsync(workspaceId);
+            return Redirect("/setup?e=" + Uri.EscapeDataString(JoinErrors(create.Errors)));
+        }
+
+        await _users.AddToRoleAsync(user, "Admin");
+        await _signIn.SignInAsync(user, isPersistent: true);
+        return LocalRedirect("/onboarding");
+    }
+
+    [HttpGet("/logout")]
+    public async Task<IActionResult> Logout([FromQuery] string? returnUrl)
+    {
+        await _signIn.SignOutAsync();
+        return LocalRedirect(SanitizeReturnUrl(returnUrl) ?? "/login");
+    }
+
+    [HttpPost("/auth/clear")]
+    public async Task<IActionResult> Clear()
+    {
+        await _signIn.SignOutAsync();
+        return Ok();
     }
 
     [HttpGet("/auth/ping")]

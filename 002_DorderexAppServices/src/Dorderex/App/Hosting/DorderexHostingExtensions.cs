@@ -2,7 +2,9 @@ using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Dorderex.App.Services;
 using Dorderex.Core.Labels;
+using Dorderex.Core.Security;
 using Dorderex.Core.Services;
+using Microsoft.AspNetCore.Components;
 using Dorderex.Data;
 using Dorderex.Data.Entities;
 
@@ -55,11 +57,22 @@ public static class DorderexHostingExtensions
         services.AddScoped<WorkspaceProvisioningService>();
         services.AddScoped<CartService>();
         services.AddScoped<SetupStatusService>();
+        services.AddScoped<Dorderex.Data.Services.IVendorInviteService, VendorInviteService>();
         services.AddScoped<IBarcodeRenderer, ZxingBarcodeRenderer>();
         services.AddScoped<ILabelPdfGenerator, QuestPdfLabelGenerator>();
         services.AddMemoryCache();
         services.AddScoped<WorkspaceSetupEvaluator>();
         services.AddScoped<WorkspaceSetupCache>();
+        services.AddScoped<PublicWorkspaceContext>();
+        services.AddScoped<PublicWorkspaceResolver>();
+        services.AddScoped<SystemSettingsService>();
+        services.AddScoped<ProductCsvImportService>();
+        services.AddScoped<VendorPayoutStatementService>();
+        services.AddScoped<EmailSender>();
+        services.AddScoped<IEmailSender>(sp => sp.GetRequiredService<EmailSender>());
+        services.AddScoped<IAppEmailSender>(sp => sp.GetRequiredService<EmailSender>());
+        // Pages call their own server with relative URLs.
+        services.AddScoped(sp => new HttpClient { BaseAddress = new Uri(sp.GetRequiredService<NavigationManager>().BaseUri) });
 
         // Identity
         services.AddIdentity<ApplicationUser, IdentityRole>(options =>
@@ -92,6 +105,47 @@ public static class DorderexHostingExtensions
         services.AddCascadingAuthenticationState();
 
         return services;
+    }
+
+    /// <summary>
+    /// Creates the database from the model on first start and the roles the code names.
+    /// </summary>
+    public static async Task InitializeDorderexDatabaseAsync(this IServiceProvider services)
+    {
+        using var scope = services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+        if (db.Database.IsSqlite())
+        {
+            var dir = Path.GetDirectoryName(new Microsoft.Data.Sqlite.SqliteConnectionStringBuilder(db.Database.GetConnectionString()).DataSource);
+            if (!string.IsNullOrEmpty(dir))
+                Directory.CreateDirectory(dir);
+        }
+        await db.Database.EnsureCreatedAsync();
+
+        var roles = scope.ServiceProvider.GetRequiredService<RoleManager<IdentityRole>>();
+        foreach (var role in new[] { DorderexRoles.Admin, DorderexRoles.Manager, DorderexRoles.Cashier, DorderexRoles.DorderexAdmin, "Vendor" })
+        {
+            if (!await roles.RoleExistsAsync(role))
+                await roles.CreateAsync(new IdentityRole(role));
+        }
+    }
+
+    /// <summary>
+    /// The request pipeline both starts share: static files, sign-in, antiforgery, controllers and
+    /// the interactive UI with the pages of Dorderex.UI.
+    /// </summary>
+    public static WebApplication UseDorderex<TApp>(this WebApplication app, params System.Reflection.Assembly[] uiAssemblies)
+    {
+        app.MapStaticAssets();
+        app.UseStaticFiles();
+        app.UseAuthentication();
+        app.UseAuthorization();
+        app.UseAntiforgery();
+        app.MapControllers();
+        app.MapRazorComponents<TApp>()
+            .AddInteractiveServerRenderMode()
+            .AddAdditionalAssemblies(uiAssemblies);
+        return app;
     }
 
     public static bool LooksLikeSqliteConnectionString(string? connectionString)

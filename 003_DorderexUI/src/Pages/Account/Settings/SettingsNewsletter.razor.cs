@@ -9,25 +9,10 @@ using Dorderex.Data.Entities;
 using Dorderex.UI.Components.Shared;
 using Dorderex.UI.Layout.Owner;
 using Dorderex.UI.Services;
-using Workspaces.Services;
 using Dorderex.UI.Security;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Components.Web;
 using System.Security.Claims;
-using Dorderex.UI.Pages.Business.Reorders;
-using Dorderex.UI.Pages.Clients;
-using Dorderex.UI.Pages.Clients.History;
-using Dorderex.UI.Pages.Commerce.Customers;
-using Dorderex.UI.Pages.Commerce.Devices;
-using Dorderex.UI.Pages.Commerce.Receipts;
-using Dorderex.UI.Pages.Commerce.Suppliers;
-using Dorderex.UI.Pages.Inventory;
-using Dorderex.UI.Pages.Layout;
-using Dorderex.UI.Pages.People.Users;
-using Dorderex.UI.Pages.POS;
-using Dorderex.UI.Pages.Reorders;
-using Dorderex.UI.Pages.Reports;
-using Dorderex.UI.Pages.Shared;
 
 namespace Dorderex.UI.Pages.Account.Settings
 {

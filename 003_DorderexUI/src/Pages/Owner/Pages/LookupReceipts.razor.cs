@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
-using Dorderex.Core.Sales;
 using Dorderex.Data;
 using Dorderex.Data.Entities;
 using Dorderex.UI.Layout.Owner;

@@ -9,7 +9,6 @@ using Dorderex.Core.POS;
 using Dorderex.Core.Services;
 using Dorderex.Data;
 using Dorderex.Data.Entities;
-using Dorderex.Data.Queries;
 using Dorderex.UI.Layout.Owner;
 using Dorderex.UI.Services;
 

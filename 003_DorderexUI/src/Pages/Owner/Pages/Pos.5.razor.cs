@@ -17,9 +17,8 @@ using Dorderex.UI.Services;
 
 namespace Dorderex.UI.Pages.Owner.Pages;
 
-[Microsoft.AspNetCore.Components.Layout(typeof(OwnerPosLayout))]
-[Route("/owner/pos")]
-[Authorize(Roles = "Admin,Manager,Cashier")]
+using Vendor = Dorderex.Data.Entities.Vendor;
+
 public partial class Pos : ComponentBase, IDisposable
 {
     private Guid _workspaceId = Guid.Empty;

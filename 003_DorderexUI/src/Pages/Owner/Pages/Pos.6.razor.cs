@@ -5,13 +5,11 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.JSInterop;
 using Dorderex.App.Services;
-using Dorderex.App.Services.Pricing;
 using Dorderex.Core.Licensing;
 using Dorderex.Core.POS;
 using Dorderex.Data;
 using Dorderex.Data.Entities;
 using Dorderex.UI.Layout.Owner;
-using Dorderex.UI.Pages.Owner.Services;
 using Dorderex.UI.Security;
 using Dorderex.UI.Services;
 using System.Linq;
@@ -19,11 +17,13 @@ using System.Security.Claims;
 
 namespace Dorderex.UI.Pages.Owner.Pages;
 
-[Authorize(Roles = "Admin,Manager,Cashier")]
-[Layout(typeof(OwnerPosLayout))]
-[Route("/owner/pos")]
 public partial class Pos : ComponentBase, IDisposable
 {
+    protected override async Task OnInitializedAsync()
+    {
+        await LoadAsync();
+    }
+
     private async Task LoadAsync()
     {
         Market = await PublicResolver.ResolveAsync();

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.JSInterop;
-using Dorderex.App.Helpers;
 using Dorderex.App.Services;
 using Dorderex.Core.Services;
 using Dorderex.Data.Entities;
@@ -46,7 +45,7 @@ public partial class Pos : ComponentBase, IDisposable
     private bool ShowTipModal;
     private decimal? TipInput;
 
-    private StatusMsg _status = new("", false);
+    private StatusMsg? _status;
 
     private bool ShowNotFoundActions = false;
 
@@ -83,6 +82,7 @@ public partial class Pos : ComponentBase, IDisposable
     private int? SelectedDiscountId;
 
     private PublicWorkspaceContext? Market;
+    private bool IsPublicMode => Market is not null;
     private bool _isOwnerStoreMode;
 
     // ---- Image preview ----------------------------------------------------

@@ -14,10 +14,6 @@ namespace Dorderex.UI.Pages.Owner.Pages;
 
 public partial class Products : ComponentBase
 {
-    enum ProductsTab { Products, Inventory, Csv }
-
-    enum LabelPrintType { Barcode, Qr }
-
     /// <summary>
     /// Always at least one page, so an empty list still shows "page 1 of 1". At 25 per page, 60
     /// filtered items give 3 pages.

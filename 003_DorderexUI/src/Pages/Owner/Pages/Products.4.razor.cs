@@ -18,9 +18,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components.Authorization;
 using Dorderex.UI.Layout.Owner;
 using Dorderex.UI.Services;
-using Dorderex.UI.Components.UX;
-using Dorderex.UI.Components.Charts;
-using Dorderex.UI.Components.Forms;
 
 namespace Dorderex.UI.Pages.Owner.Pages;
 

@@ -42,7 +42,7 @@ namespace Dorderex.UI.Pages.Owner.Pages
         private List<Product> All = new();
         private List<Product> Filtered = new();
         private List<Product> PageItems = new();
-        private List<Vendor> VendorOptions = new();
+        private List<Dorderex.Data.Entities.Vendor> VendorOptions = new();
         private List<Location> LocationOptions = new();
 
         private bool IsLoading = true;
@@ -150,7 +150,7 @@ namespace Dorderex.UI.Pages.Owner.Pages
             return false;
         }
 
-        private async Task<Guid?> GetWorkspaceIdFromAuthAsync(AppDbContext db)
+        private async Task<Guid?> GetWorkspaceIdAsync(AppDbContext db)
         {
             var idFromUrl = GetWorkspaceIdFromUrl();
             if (idFromUrl is not null) return idFromUrl;
@@ -164,7 +164,7 @@ namespace Dorderex.UI.Pages.Owner.Pages
             return u?.WorkspaceId;
         }
 
-        private async Task<string> GetEffectiveUpgradePlanKeyAsync(AppDbContext db, Guid workspaceId)
+        private async Task<string> GetEffectivePlanKeyAsync(AppDbContext db, Guid workspaceId)
         {
             var billing = await db.WorkspaceBilling.AsNoTracking()
                 .SingleOrDefaultAsync(x => x.WorkspaceId == workspaceId);

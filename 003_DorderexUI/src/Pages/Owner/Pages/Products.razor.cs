@@ -12,7 +12,7 @@ namespace Dorderex.UI.Pages.Owner.Pages;
 [@Route("/owner/products")]
 public partial class Products : ComponentBase
 {
-    private ProductsTab Tab = ProductsTab.CatalogTools;
+    private ProductsTab Tab = ProductsTab.Products;
     private bool HasVendorSetup = true;
     private const int PageSize = 25;
     private IBrowserFile? SelectedFile;
@@ -51,7 +51,7 @@ public partial class Products : ComponentBase
     private string? _pendingImageError;
     private bool _isPhotoLoading;
     private bool _removeExistingImage;
-    private LabelPrintType SelectedLabelPrintType = LabelPrintType.Small;
+    private LabelPrintType SelectedLabelPrintType = LabelPrintType.Barcode;
     private ElementReference NameInputRef;
     private bool _focusNameOnRender;
     private string? CsvStatusMessage;

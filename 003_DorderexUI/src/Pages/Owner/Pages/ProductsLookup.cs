@@ -1792,7 +1792,7 @@ public class ProductsLookup : ComponentBase, IDisposable
             maxBytes: MaxImageBytes,
             maxWidth: 1600,
             maxHeight: 1600,
-            outputBaseName: "product-photo");
+            fallbackName: "product-photo");
 
         _pendingImagePreviewUrl = prepared.PreviewDataUrl;
         _pendingImageFile = prepared.File;

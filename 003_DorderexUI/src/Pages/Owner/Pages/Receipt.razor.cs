@@ -47,6 +47,7 @@ namespace Dorderex.UI.Pages.Owner.Pages
         private Workspace? Workspace;
 
         private PublicWorkspaceContext? Market;
+        private bool IsPublicFacing => Market is not null;
         private bool IsReadyToPrint => !IsLoading && !IsPrinting && Sale is not null && Settings is not null;
 
         private Guid _workspaceId;

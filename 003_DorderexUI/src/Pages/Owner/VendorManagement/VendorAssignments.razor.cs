@@ -19,6 +19,8 @@ using Dorderex.UI.Services;
 
 namespace Dorderex.UI.Pages.Owner.VendorManagement
 {
+    using Vendor = Dorderex.Data.Entities.Vendor;
+
     /// <summary>
     /// Only Admin and Manager roles reach the page. OnInitializedAsync applies further checks.
     /// </summary>

@@ -20,6 +20,8 @@ using Dorderex.UI.Services;
 
 namespace Dorderex.UI.Pages.Owner.VendorManagement;
 
+using Vendor = Dorderex.Data.Entities.Vendor;
+
 [Authorize(Roles = "Admin,Manager")]
 [Layout(typeof(OwnerPortalLayout))]
 [Route("/owner/vendors/list")]
@@ -35,6 +37,8 @@ public partial class VendorsList : ComponentBase
     [Inject] private IVendorInviteService VendorInviteService { get; set; } = default!;
     [Inject] private AuthenticationStateProvider AuthProvider { get; set; } = default!;
     [Inject] private IDbContextFactory<AppDbContext> DbFactory { get; set; } = default!;
+    // The context UserManager writes through, so portal-account changes share the vendor's transaction.
+    [Inject] private AppDbContext Db { get; set; } = default!;
     [Inject] private VendorLoadingState LoadingState { get; set; } = default!;
 
     private string? PageError;
@@ -909,7 +913,7 @@ public partial class VendorsList : ComponentBase
     {
         DeleteError = null;
 
-        await using var db = await DbFactory.CreateDbContextAsync();
+        var db = Db;
         await using var tx = await db.Database.BeginTransactionAsync();
 
         try
@@ -983,7 +987,7 @@ public partial class VendorsList : ComponentBase
     {
         ModalError = null;
 
-        await using var db = await DbFactory.CreateDbContextAsync();
+        var db = Db;
         await using var tx = await db.Database.BeginTransactionAsync();
 
         try

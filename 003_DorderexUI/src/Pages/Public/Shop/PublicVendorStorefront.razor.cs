@@ -10,6 +10,8 @@ using Dorderex.UI.Services;
 
 namespace Dorderex.UI.Pages.Public.Shop
 {
+    using Vendor = Dorderex.Data.Entities.Vendor;
+
     /// <summary>
     /// Public storefront for one vendor, resolved against the market workspace bound to the request
     /// host. Only active vendors and their active products in that workspace are shown.

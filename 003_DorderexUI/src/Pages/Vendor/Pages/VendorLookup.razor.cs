@@ -747,7 +747,7 @@ namespace Dorderex.UI.Pages.Vendor.Pages
                 MaxImageBytes,
                 maxWidth: 1600,
                 maxHeight: 1600,
-                outputName: "product-photo");
+                fallbackName: "product-photo");
 
             _pendingImagePreviewUrl = prepared.PreviewDataUrl;
             _pendingImageFile = prepared.File;

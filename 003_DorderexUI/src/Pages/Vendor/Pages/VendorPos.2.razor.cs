@@ -449,18 +449,6 @@ public partial class VendorPos : ComponentBase, IDisposable
         ShowPriceCheckModal = true;
     }
 
-    private async Task LoadAsync()
-    {
-        LoadingState.Show("Dorderex is preparing your data.");
-        try
-        {
-        }
-        finally
-        {
-            LoadingState.Hide();
-        }
-    }
-
     private async Task ClosePriceCheckModal()
     {
         ShowPriceCheckModal = false;

@@ -14,9 +14,6 @@ using Dorderex.UI.Services;
 
 namespace Dorderex.UI.Pages.Vendor.Pages
 {
-    [Authorize]
-    [Layout(typeof(VendorPosLayout))]
-    [Route("/vendor/pos")]
     public partial class VendorPos : ComponentBase, IDisposable
     {
         private Guid _workspaceId = Guid.Empty;
@@ -863,6 +860,5 @@ new Promise((resolve, reject) => {
             public decimal Amount { get; set; }
         }
 
-        private partial record ReceiptLine(string Name, int Qty, decimal LineTotal);
     }
 }

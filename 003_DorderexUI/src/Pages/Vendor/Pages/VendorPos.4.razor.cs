@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using System;using Dorderex.UI.Layout.Vendor;
-namespace Dorderex.UI.Pages.Vendor.Pages;[Authorize][Layout(typeof(VendorPosLayout))][Route("/vendor/pos")][__PrivateComponentRenderMode]public partial class VendorPos:ComponentBase,IDisposable{
+namespace Dorderex.UI.Pages.Vendor.Pages;public partial class VendorPos:ComponentBase,IDisposable{
 /// <summary>
 /// ReceiptLine is the printed row per item; UiLine is a cart entry that either points at a
 /// catalogue product (ProductId) or is a manual entry keyed by ManualKey, with Key identifying the
@@ -13,5 +13,5 @@ private record ReceiptLine(string Name,int Qty,decimal LineTotal);private sealed
 /// LineSubtotal rounds to cents half away from zero, so 2.345 × 1 gives 2.35 rather than banker's
 /// 2.34.
 /// </summary>
-public string? LookupCode{get;init;}public decimal LineSubtotal=>Math.Round(UnitPrice*Quantity,2,MidpointRounding.AwayFromZero);}private sealed class DerivedVendorInfo{public int VendorId{get;init;}public string VendorName{get;init;}="";public string LocationCode{get;init;}="";public decimal StandardCommissionPercent{get;init;}public decimal NoUploadExtraCommissionPercent{get;init;}}private sealed class __PrivateComponentRenderModeAttribute:RenderModeAttribute{private static IComponentRenderMode ModeImpl=>RenderMode.InteractiveServer;public override IComponentRenderMode Mode=>ModeImpl;}
+public string? LookupCode{get;init;}public decimal LineSubtotal=>Math.Round(UnitPrice*Quantity,2,MidpointRounding.AwayFromZero);}private sealed class DerivedVendorInfo{public int VendorId{get;init;}public string VendorName{get;init;}="";public string LocationCode{get;init;}="";public decimal StandardCommissionPercent{get;init;}public decimal NoUploadExtraCommissionPercent{get;init;}}
 }

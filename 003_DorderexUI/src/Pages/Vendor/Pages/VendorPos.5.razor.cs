@@ -13,8 +13,6 @@ namespace Dorderex.UI.Pages.Vendor.Pages;
 
 public partial class VendorPos : ComponentBase, IDisposable
 {
-    private Guid _workspaceId;
-    private int _vendorId;
 
     private async Task LoadAsync()
     {

@@ -3,15 +3,11 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.EntityFrameworkCore;
 using Dorderex.App.Services;
-using Dorderex.Core.Orders;
 using Dorderex.Core.POS;
 using Dorderex.Data;
 
 namespace Dorderex.UI.Pages.Vendor.Pages;
 
-[Authorize]
-[Layout(typeof(Dorderex.UI.Layout.Vendor.VendorPosLayout))]
-[Route("/vendor/pos")]
 [VendorPos.RenderModeServer]
 public partial class VendorPos :  ComponentBase, IDisposable
 {

@@ -10,7 +10,6 @@ using Dorderex.Core.Labels;
 using Dorderex.Data;
 using Dorderex.Data.Billing;
 using Dorderex.Data.Entities;
-using Dorderex.Data.Identity;
 using Dorderex.UI.Layout.Vendor;
 using Dorderex.UI.Services;
 

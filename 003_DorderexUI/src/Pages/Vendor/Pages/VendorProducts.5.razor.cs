@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.JSInterop;
 using Dorderex.App.Services;
-using Dorderex.Core.Authorization;
 using Dorderex.Data.Entities;
 using Dorderex.Core.Labels;
 using Dorderex.Core.Services;
@@ -17,9 +16,6 @@ using Dorderex.Data;
 
 namespace Dorderex.UI.Pages.Vendor.Pages;
 
-[Authorize]
-[Layout(typeof(VendorLayout))]
-[Route("/vendor/products")]
 [VendorProducts.InteractiveServerRenderMode]
 public partial class VendorProducts : ComponentBase
 {

@@ -5,19 +5,13 @@ using Microsoft.EntityFrameworkCore;
 using Dorderex.Core.Payments;
 using Dorderex.Data;
 using Dorderex.Data.Entities;
-using Dorderex.UI.Auth;
 using Dorderex.UI.Layout.Vendor;
-using Dorderex.UI.Ops;
-using Dorderex.UI.Pages.Vendor.Components;
 
 namespace Dorderex.UI.Pages.Vendor.Pages;
 
 /// <summary>
 /// Vendor product catalog.
 /// </summary>
-[Authorize]
-[Layout(typeof(VendorLayout))]
-[Route("/vendor/products")]
 public partial class VendorProducts : ComponentBase
 {
     /// <summary>
@@ -67,10 +61,6 @@ public partial class VendorProducts : ComponentBase
 
 
     [CascadingParameter] public AuthenticationState AuthState { get; set; } = default!;
-    [Inject] public NavigationManager Nav { get; set; } = default!;
-
-    [Inject] public IDbContextFactory<AppDbContext> DbFactory { get; set; } = default!;
-    [Inject] private BillingService Billing { get; set; } = default!;
     private BillingEntitlements? _entitlements;
     private List<Product> _items = new();
 }

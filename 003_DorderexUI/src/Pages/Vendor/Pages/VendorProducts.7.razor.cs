@@ -14,7 +14,7 @@ public partial class VendorProducts : ComponentBase
     /// lists. Failures are shown in ProductPageErrorMessage, and the loading overlay is always
     /// hidden in finally.
     /// </summary>
-    private async Task LoadProducts()
+    private async Task LoadAsync()
     {
         LoadingState.Show("Dorderex is preparing your data.");
         ProductPageErrorMessage = null;
@@ -125,5 +125,18 @@ public partial class VendorProducts : ComponentBase
             LoadingState.Hide();
             IsLoading = false;
         }
+    }
+
+    private enum ProductsTab
+    {
+        Products,
+        Inventory,
+        Csv,
+    }
+
+    private enum LabelPrintType
+    {
+        Barcode,
+        Qr,
     }
 }

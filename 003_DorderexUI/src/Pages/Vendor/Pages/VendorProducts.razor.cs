@@ -7,7 +7,6 @@ using Dorderex.Core.Services;
 using Dorderex.Data;
 using Dorderex.Data.Entities;
 using Dorderex.UI.Components;
-using Dorderex.UI.Components.Common;
 using Dorderex.UI.Layout.Vendor;
 using Dorderex.UI.Services;
 using System.IO.Compression;
@@ -20,8 +19,8 @@ namespace Dorderex.UI.Pages.Vendor.Pages
     public partial class VendorProducts : ComponentBase
     {
         private bool ShowLabelOptions = false;
-        private LabelPrintType SelectedLabelPrintType = LabelPrintType.Standard;
-        private ProductsTab Tab = ProductsTab.All;
+        private LabelPrintType SelectedLabelPrintType = LabelPrintType.Barcode;
+        private ProductsTab Tab = ProductsTab.Products;
 
         private Dorderex.UI.Services.VendorPortalContext _vendorCtx = default!;
         private Guid _workspaceId;

@@ -240,7 +240,7 @@ public partial class VendorPublicProfile : ComponentBase
                 MaxBannerBytes,
                 maxWidth: 1800,
                 maxHeight: 720,
-                filenamePrefix: "vendor-banner");
+                fallbackName: "vendor-banner");
             var uploadFile = preparedBanner.File;
 
             // Files are stored per vendor under wwwroot/uploads/vendors/{VendorId}.

@@ -769,9 +769,8 @@ public class VendorReceipt : ComponentBase
         builder.AddMarkupContent(4, ReceiptStyles);
 
         builder.OpenComponent<VendorPage>(5);
-        // The layout parameters are passed as strings; the title and subtitle are left empty
-        // because this page draws its own hero section.
-        builder.AddComponentParameter(6, "IsPublic", "true");
+        // The title and subtitle are left empty because this page draws its own hero section.
+        builder.AddComponentParameter(6, "PublicMode", true);
         builder.AddComponentParameter(7, "Title", "");
         builder.AddComponentParameter(8, "Subtitle", "");
         builder.AddAttribute(9, "ChildContent", (RenderFragment)BuildPageContent);

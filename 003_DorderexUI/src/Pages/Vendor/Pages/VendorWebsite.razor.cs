@@ -568,7 +568,7 @@ public class VendorWebsite : ComponentBase
                 MaxHeroBytes,
                 maxWidth: 1800,
                 maxHeight: 900,
-                fileNameBase: "vendor-website-hero");
+                fallbackName: "vendor-website-hero");
 
             // Files live under the web root so the stored relative URL, /uploads/vendors/{id}/...,
             // is served directly. CreateDirectory does nothing if the folder already exists.

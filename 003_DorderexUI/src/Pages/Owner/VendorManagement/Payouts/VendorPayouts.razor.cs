@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.EntityFrameworkCore;
 using Dorderex.Core.AppMode;
 using Dorderex.Data;
+using Dorderex.App.Services;
 using Dorderex.Data.Entities;
 using Dorderex.UI.Layout.Owner;
 using Dorderex.UI.Services;

@@ -1,0 +1,117 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.EntityFrameworkCore;
+using Dorderex.Data;
+using Dorderex.Data.Entities;
+
+namespace Dorderex.App.Services
+{
+    public sealed partial class CartService
+    {
+        public async Task<(bool Ok, string Message)> IsLookupCodeAvailableAsync(System.Guid workspaceId, string lookupCode)
+        {
+            var code = (lookupCode ?? "").Trim();
+            await using var db = await _dbFactory.CreateDbContextAsync();
+            return await db.Products.AnyAsync(x => x.WorkspaceId == workspaceId && x.LookupCode == code)
+                ? (false, $"Lookup code {code} is already in use.")
+                : (true, "");
+        }
+
+        public async Task<(bool Ok, string Message)> IsBarcodeAvailableAsync(System.Guid workspaceId, string barcode)
+        {
+            var code = (barcode ?? "").Trim();
+            await using var db = await _dbFactory.CreateDbContextAsync();
+            return await db.Products.AnyAsync(x => x.WorkspaceId == workspaceId && x.Barcode == code)
+                ? (false, "That barcode already exists.")
+                : (true, "");
+        }
+
+        /// <summary>
+        /// Adds a manual vendor line whose tag (location code + item number) names one of the
+        /// vendor's assigned booths.
+        /// </summary>
+        public async Task<(bool ok, string message)> AddManualItemForVendorAsync(System.Guid workspaceId, int vendorId, string name, decimal price, bool taxable, string lookupCode)
+        {
+            SetWorkspace(workspaceId);
+            await using var db = await _dbFactory.CreateDbContextAsync();
+            var (vendor, location) = await FindVendorLocationAsync(db, workspaceId, vendorId, lookupCode);
+            if (vendor is null || location is null) return (false, "Selected location is not valid for this vendor.");
+
+            var extra = await db.AppSettings.AsNoTracking().Where(x => x.WorkspaceId == workspaceId)
+                .OrderByDescending(x => x.UpdatedUtc).Select(x => x.NoUploadExtraCommissionPercent).FirstOrDefaultAsync();
+            var desc = string.IsNullOrWhiteSpace(name) ? lookupCode.Trim() : name.Trim();
+            try
+            {
+                AddManualLine(new ManualCartLineInput
+                {
+                    Description = desc,
+                    UnitPrice = price,
+                    Taxable = taxable,
+                    VendorId = vendor.Id,
+                    VendorName = vendor.DisplayName,
+                    LocationId = location.Id,
+                    LocationCode = lookupCode.Trim(),
+                    IsManualVendorItem = true,
+                    StandardCommissionPercent = vendor.CommissionPercent,
+                    NoUploadExtraCommissionPercent = extra
+                });
+            }
+            catch (InvalidOperationException ex)
+            {
+                return (false, ex.Message);
+            }
+            return (true, $"{desc} added");
+        }
+
+        /// <summary>
+        /// Saves a new product for the vendor at the booth its tag names, then adds it to the cart.
+        /// </summary>
+        public async Task<(bool ok, string message)> CreateProductAndAddToCartAsync(System.Guid workspaceId, int vendorId, string barcode, string name, decimal price, bool taxable, string lookupCode)
+        {
+            await using (var db = await _dbFactory.CreateDbContextAsync())
+            {
+                var (vendor, location) = await FindVendorLocationAsync(db, workspaceId, vendorId, lookupCode);
+                if (vendor is null || location is null) return (false, "Selected location is not valid for this vendor.");
+
+                var tag = lookupCode.Trim();
+                var itemNumber = tag.Substring(location.LocationCode.Length);
+                db.Products.Add(new Product
+                {
+                    WorkspaceId = workspaceId,
+                    Name = name.Trim(),
+                    Barcode = barcode.Trim(),
+                    Price = price,
+                    Taxable = taxable,
+                    IsActive = true,
+                    ShowOnline = true,
+                    VendorId = vendor.Id,
+                    LocationId = location.Id,
+                    VendorItemNumber = string.IsNullOrWhiteSpace(itemNumber) ? null : itemNumber,
+                    LookupCode = tag,
+                    CreatedUtc = DateTime.UtcNow,
+                    UpdatedUtc = DateTime.UtcNow
+                });
+                await db.SaveChangesAsync();
+            }
+
+            var (ok, msg) = await AddByBarcodeForVendorAsync(workspaceId, vendorId, barcode);
+            return ok ? (true, "Added to inventory and cart.") : (false, msg);
+        }
+
+        private static async Task<(Vendor? vendor, Location? location)> FindVendorLocationAsync(AppDbContext db, System.Guid workspaceId, int vendorId, string lookupCode)
+        {
+            var tag = (lookupCode ?? "").Trim();
+            var vendor = await db.Vendors.AsNoTracking().FirstOrDefaultAsync(x => x.Id == vendorId && x.WorkspaceId == workspaceId && x.IsActive);
+            var locations = await db.VendorLocationAssignments.AsNoTracking()
+                .Where(a => a.WorkspaceId == workspaceId && a.VendorId == vendorId)
+                .Join(db.Locations.Where(l => l.IsActive), a => a.LocationId, l => l.Id, (a, l) => l)
+                .ToListAsync();
+            var location = locations
+                .Where(l => l.LocationCode != "" && tag.StartsWith(l.LocationCode, StringComparison.OrdinalIgnoreCase))
+                .OrderByDescending(l => l.LocationCode.Length)
+                .FirstOrDefault();
+            return (vendor, location);
+        }
+    }
+}

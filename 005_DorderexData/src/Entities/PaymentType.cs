@@ -1,0 +1,11 @@
+namespace Dorderex.Data.Entities;
+
+public enum PaymentType
+{
+    Cash,
+    Card,
+    Split,
+    Square,
+    SquareManual,
+    Other
+}

@@ -1,0 +1,58 @@
+using Dorderex.Local.Licensing;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Dorderex.Tests;
+
+public sealed class LocalLicensingTests
+{
+    [Fact]
+    public async Task Activation_is_refused_by_the_licence_server_and_nothing_is_stored()
+    {
+        var sb = WebApplication.CreateBuilder();
+        sb.WebHost.UseTestServer();
+        await using var standIn = sb.Build();
+        standIn.MapLicensingStandIn();
+        await standIn.StartAsync();
+        using var local = new LocalAppFactory();
+        var factory = local.WithWebHostBuilder(b => b.ConfigureServices(s => s
+            .AddHttpClient<ILocalLicensingApiClient, LocalLicensingApiClient>()
+            .ConfigurePrimaryHttpMessageHandler(() => standIn.GetTestServer().CreateHandler())));
+        using var scope = factory.Services.CreateScope();
+
+        var status = await scope.ServiceProvider.GetRequiredService<ILocalLicenseRuntime>().ActivateAsync("SLX-AAAA-BBBB-CCCC-DDDD", null);
+
+        Assert.False(status.IsActivated || status.IsUsable);
+        Assert.Equal(LicensingStandIn.RefusalMessage, status.Message);
+        Assert.Null(await scope.ServiceProvider.GetRequiredService<ILocalActivationStore>().LoadAsync());
+    }
+
+    [Fact]
+    public async Task Status_is_usable_only_within_the_stored_offline_window()
+    {
+        using var factory = new LocalAppFactory();
+        using var scope = factory.Services.CreateScope();
+        var store = scope.ServiceProvider.GetRequiredService<ILocalActivationStore>();
+        var runtime = scope.ServiceProvider.GetRequiredService<ILocalLicenseRuntime>();
+
+        await store.SaveAsync(new LocalActivationRecord { LicenseId = Guid.NewGuid(), UpdatesEnabled = true, ValidOfflineUntilUtc = DateTime.UtcNow.AddDays(1) });
+        var usable = await runtime.GetStatusAsync();
+        await store.SaveAsync(new LocalActivationRecord { LicenseId = Guid.NewGuid(), ValidOfflineUntilUtc = DateTime.UtcNow.AddDays(-1) });
+        var expired = await runtime.GetStatusAsync();
+
+        Assert.True(usable.IsActivated && usable.IsUsable && usable.UpdatesEnabled);
+        Assert.True(expired.IsActivated);
+        Assert.False(expired.IsUsable);
+    }
+
+    [Fact]
+    public void Updates_run_only_when_enabled_and_not_past_their_end()
+    {
+        Assert.False(UpdateEntitlementGuard.CanUpdate(false, null));
+        Assert.True(UpdateEntitlementGuard.CanUpdate(true, null));
+        Assert.True(UpdateEntitlementGuard.CanUpdate(true, DateTime.UtcNow.AddDays(1)));
+        Assert.False(UpdateEntitlementGuard.CanUpdate(true, DateTime.UtcNow.AddDays(-1)));
+    }
+}

@@ -1,0 +1,148 @@
+using System.Security.Claims;
+using System.Text.Encodings.Web;
+using Dorderex.App.Services;
+using Dorderex.Core.Services;
+using Dorderex.Data;
+using Dorderex.Data.Entities;
+using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
+
+namespace Dorderex.Tests;
+
+/// <summary>
+/// Owner POS: the cart service as the POS page drives it, and the pages it leads to.
+/// </summary>
+public sealed class PosTests : IDisposable
+{
+    private readonly LocalAppFactory _app = new();
+    private readonly IServiceScope _scope;
+    private AppDbContext Db => _scope.ServiceProvider.GetRequiredService<AppDbContext>();
+    private static string Today => DateTime.UtcNow.ToString("yyyyMMdd");
+
+    public PosTests() => _scope = _app.Services.CreateScope();
+
+    public void Dispose()
+    {
+        _scope.Dispose();
+        _app.Dispose();
+    }
+
+    /// <summary>A workspace with 10% tax, a taxable 10.00 item "A1" and an untaxed 5.00 item "B2".</summary>
+    private async Task<(Guid Ws, string UserId)> SeedAsync()
+    {
+        var ws = new Workspace { Id = Guid.NewGuid(), Name = "Shop", IsSetupComplete = true, CreatedUtc = DateTime.UtcNow };
+        var user = new ApplicationUser { UserName = $"{ws.Id:N}@test.local", Email = $"{ws.Id:N}@test.local", WorkspaceId = ws.Id };
+        Db.AddRange(ws, user, new AppSetting { WorkspaceId = ws.Id, TaxRatePercent = 10m, ReceiptHeader = "Shop", UpdatedUtc = DateTime.UtcNow },
+            new Product { WorkspaceId = ws.Id, Name = "Lamp", Barcode = "A1", Price = 10m, Taxable = true, OnHand = 3, IsActive = true },
+            new Product { WorkspaceId = ws.Id, Name = "Book", Barcode = "B2", Price = 5m, Taxable = false, OnHand = 3, IsActive = true });
+        await Db.SaveChangesAsync();
+        return (ws.Id, user.Id);
+    }
+
+    private CartService Cart(Guid ws)
+    {
+        var cart = _app.Services.CreateScope().ServiceProvider.GetRequiredService<CartService>();
+        cart.SetWorkspace(ws);
+        return cart;
+    }
+
+    private static async Task<long> SellAsync(CartService cart, params string[] codes)
+    {
+        foreach (var code in codes) Assert.True((await cart.AddByBarcodeAsync(code)).ok);
+        var (ok, err, saleId) = await cart.CompleteSaleAsync();
+        Assert.True(ok, err);
+        return saleId!.Value;
+    }
+
+    [Fact]
+    public async Task A_cash_sale_of_two_items_writes_the_sale_its_items_payment_and_number_with_tax_from_settings()
+    {
+        var (ws, _) = await SeedAsync();
+
+        var id = await SellAsync(Cart(ws), "A1", "B2");
+
+        var sale = await Db.Sales.Include(s => s.Items).Include(s => s.Payments).SingleAsync(s => s.Id == id);
+        Assert.Equal($"{Today}-0001", sale.SaleNumber);
+        Assert.Equal((15m, 1m, 16m), (sale.Subtotal, sale.TaxTotal, sale.Total));
+        Assert.Equal(["Book", "Lamp"], sale.Items.Select(i => i.NameSnapshot).Order());
+        Assert.Equal((PaymentType.Cash, 16m), (sale.Payments.Single().PaymentType, sale.Payments.Single().Amount));
+        Assert.Equal(2, (await Db.Products.AsNoTracking().FirstAsync(p => p.Barcode == "A1" && p.WorkspaceId == ws)).OnHand);
+    }
+
+    [Fact]
+    public async Task A_split_payment_that_does_not_cover_the_total_is_refused()
+    {
+        var (ws, _) = await SeedAsync();
+        var cart = Cart(ws);
+        await cart.AddByBarcodeAsync("A1");
+        cart.PaymentType = PaymentType.Split;
+        cart.SetPaymentDrafts([new SalePaymentDraft(PaymentType.Cash, 5m), new SalePaymentDraft(PaymentType.Square, 5m)]);
+
+        await Assert.ThrowsAsync<InvalidOperationException>(cart.CompleteSaleAsync);
+        Assert.False(await Db.Sales.AnyAsync(s => s.WorkspaceId == ws));
+    }
+
+    [Fact]
+    public async Task A_discount_promotion_changes_the_total()
+    {
+        var (ws, _) = await SeedAsync();
+        Db.DiscountPromotions.Add(new DiscountPromotion { WorkspaceId = ws, Name = "Spring", DiscountType = "percent", Value = 50m, IsActive = true });
+        await Db.SaveChangesAsync();
+        var cart = Cart(ws);
+        await cart.AddByBarcodeAsync("A1");
+
+        cart.SetDiscountPercent((await Db.DiscountPromotions.SingleAsync(d => d.WorkspaceId == ws)).Value);
+
+        Assert.Equal(new Dorderex.Core.POS.CartTotals(5m, 0.5m, 5.5m), await cart.ComputeTotalsAsync());
+    }
+
+    [Fact]
+    public async Task Sale_numbers_run_per_workspace_and_day()
+    {
+        var (ws1, _) = await SeedAsync();
+        var (ws2, _) = await SeedAsync();
+        Db.SaleNumberCounters.Add(new SaleNumberCounter { WorkspaceId = ws1, SaleDateUtc = DateTime.UtcNow.Date.AddDays(-1), NextSequence = 9 });
+        await Db.SaveChangesAsync();
+
+        long[] ids = [await SellAsync(Cart(ws1), "A1"), await SellAsync(Cart(ws1), "A1"), await SellAsync(Cart(ws2), "A1")];
+
+        var numbers = await Db.Sales.Where(s => ids.Contains(s.Id)).OrderBy(s => s.Id).Select(s => s.SaleNumber).ToListAsync();
+        Assert.Equal([$"{Today}-0001", $"{Today}-0002", $"{Today}-0001"], numbers);
+    }
+
+    [Fact]
+    public async Task The_receipt_page_shows_the_sale()
+    {
+        var (ws, userId) = await SeedAsync();
+        var id = await SellAsync(Cart(ws), "A1");
+
+        var html = await SignedIn(userId).GetStringAsync($"/receipt/{id}");
+
+        Assert.Contains($"{Today}-0001", html);
+        Assert.Contains("Lamp", html);
+    }
+
+    /// <summary>A client signed in as the workspace's Admin, with the Local licence check answered yes.</summary>
+    private HttpClient SignedIn(string userId) => _app.WithWebHostBuilder(b => b.ConfigureTestServices(s =>
+    {
+        s.AddSingleton<ILocalAccessStatusService, Licensed>();
+        s.AddAuthentication(o => o.DefaultScheme = o.DefaultAuthenticateScheme = o.DefaultChallengeScheme = "Test")
+            .AddScheme<AuthenticationSchemeOptions, TestAuth>("Test", o => o.ClaimsIssuer = userId);
+    })).CreateClient(new() { AllowAutoRedirect = false });
+
+    private sealed class Licensed : ILocalAccessStatusService
+    {
+        public Task<bool> HasLocalAccessAsync(CancellationToken ct = default) => Task.FromResult(true);
+    }
+
+    private sealed class TestAuth(IOptionsMonitor<AuthenticationSchemeOptions> o, ILoggerFactory l, UrlEncoder e)
+        : AuthenticationHandler<AuthenticationSchemeOptions>(o, l, e)
+    {
+        protected override Task<AuthenticateResult> HandleAuthenticateAsync() => Task.FromResult(AuthenticateResult.Success(new AuthenticationTicket(
+            new ClaimsPrincipal(new ClaimsIdentity([new(ClaimTypes.NameIdentifier, Options.ClaimsIssuer!), new(ClaimTypes.Name, "admin"), new(ClaimTypes.Role, "Admin")], "Test")), "Test")));
+    }
+}

@@ -1,0 +1,135 @@
+using System.Net;
+using Dorderex.App.Services;
+using Dorderex.Core.Services;
+using Dorderex.Data;
+using Dorderex.Data.Entities;
+using Dorderex.Data.Services;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Dorderex.Tests;
+
+/// <summary>
+/// Vendor portal on the Local start, with local access granted by the test.
+/// </summary>
+public sealed class VendorPortalTests : IDisposable
+{
+    private sealed class Licensed : ILocalAccessStatusService
+    {
+        public Task<bool> HasLocalAccessAsync(CancellationToken ct = default) => Task.FromResult(true);
+    }
+
+    private const string Password = "Vendor-pass1";
+    private readonly LocalAppFactory _local = new();
+    private readonly WebApplicationFactory<Dorderex.Local.App> _app;
+
+    public VendorPortalTests() => _app = _local.WithWebHostBuilder(b => b.ConfigureTestServices(s => s.AddScoped<ILocalAccessStatusService, Licensed>()));
+
+    public void Dispose()
+    {
+        _app.Dispose();
+        _local.Dispose();
+    }
+
+    private T Get<T>() where T : notnull => _app.Services.CreateScope().ServiceProvider.GetRequiredService<T>();
+    private AppDbContext Db() => Get<IDbContextFactory<AppDbContext>>().CreateDbContext();
+
+    /// <summary>Vendors Ann (booth A1, "Ann Mug" ANN1) and Bob (booth B1, "Bob Vase" BOB1), each with one sale.</summary>
+    private async Task<(Guid Ws, Vendor Ann, Vendor Bob)> SeedAsync()
+    {
+        await using var db = Db();
+        var ws = new Workspace { Id = Guid.NewGuid(), Name = "Market", IsSetupComplete = true, CreatedUtc = DateTime.UtcNow };
+        Vendor V(string name) => new() { WorkspaceId = ws.Id, DisplayName = name, Email = $"{name.ToLower()}@vendors.test", CommissionPercent = 10m, IsActive = true };
+        var (ann, bob) = (V("Ann"), V("Bob"));
+        db.AddRange(ws, ann, bob, new AppSetting { WorkspaceId = ws.Id, EnableVendorPos = true, UpdatedUtc = DateTime.UtcNow });
+        await db.SaveChangesAsync();
+        foreach (var (v, code, name) in new[] { (ann, "A1", "Ann Mug"), (bob, "B1", "Bob Vase") })
+        {
+            var loc = new Location { WorkspaceId = ws.Id, LocationCode = code, IsActive = true };
+            var p = new Product { WorkspaceId = ws.Id, Name = name, Barcode = $"{v.DisplayName.ToUpper()}1", Price = 8m, IsActive = true, VendorId = v.Id, Location = loc };
+            db.AddRange(new VendorLocationAssignment { WorkspaceId = ws.Id, VendorId = v.Id, Location = loc, IsPrimary = true, StartUtc = DateTime.UtcNow.AddDays(-1) }, p,
+                new Sale { WorkspaceId = ws.Id, SaleNumber = $"S-{code}", SaleUtc = DateTime.UtcNow, PaymentMethod = "Cash", PaymentStatus = "Paid", Total = 8m,
+                    Items = { new SaleItem { WorkspaceId = ws.Id, Product = p, VendorId = v.Id, NameSnapshot = $"{name} sold", Quantity = 1, UnitPrice = 8m, LineTotal = 8m, CommissionAmountSnapshot = 0.8m } } });
+        }
+        await db.SaveChangesAsync();
+        return (ws.Id, ann, bob);
+    }
+
+    /// <summary>Posts the invite form for the vendor; the client keeps the sign-in cookie.</summary>
+    private async Task<(HttpClient Client, HttpResponseMessage Res, VendorInvite Invite)> AcceptInviteAsync(Vendor v)
+    {
+        var invite = await Get<IVendorInviteService>().CreateInviteAsync(v, v.Email);
+        var client = _app.CreateClient(new() { AllowAutoRedirect = false });
+        var res = await client.PostAsync("/vendor/accept-invite-submit", new FormUrlEncodedContent(new Dictionary<string, string>
+            { ["token"] = invite.Token, ["password"] = Password, ["confirmPassword"] = Password }));
+        return (client, res, invite);
+    }
+
+    [Fact]
+    public async Task An_accepted_invite_creates_the_vendors_login()
+    {
+        var (ws, ann, _) = await SeedAsync();
+
+        var (_, res, invite) = await AcceptInviteAsync(ann);
+        var login = await _app.CreateClient(new() { AllowAutoRedirect = false }).PostAsync("/vendor/login-submit?returnUrl=/vendor",
+            new FormUrlEncodedContent(new Dictionary<string, string> { ["email"] = ann.Email!, ["password"] = Password }));
+
+        Assert.Equal("/vendor", res.Headers.Location?.OriginalString);
+        var users = Get<UserManager<ApplicationUser>>();
+        var user = await users.FindByEmailAsync(ann.Email!);
+        Assert.True(user!.WorkspaceId == ws && await users.IsInRoleAsync(user, "Vendor"));
+        await using var db = Db();
+        Assert.Equal(user.Id, (await db.Vendors.SingleAsync(v => v.Id == ann.Id)).UserId);
+        Assert.NotNull((await db.VendorInvites.SingleAsync(i => i.Id == invite.Id)).AcceptedUtc);
+        Assert.Equal("/vendor", login.Headers.Location?.OriginalString);
+    }
+
+    [Fact]
+    public async Task A_vendor_sees_only_its_own_products_and_sales()
+    {
+        var (_, ann, _) = await SeedAsync();
+        var (client, _, _) = await AcceptInviteAsync(ann);
+
+        var products = await client.GetStringAsync("/vendor/products");
+        var sales = await client.GetStringAsync("/vendor/sales");
+
+        Assert.Contains("Ann Mug", products);
+        Assert.DoesNotContain("Bob Vase", products);
+        Assert.Contains("Ann Mug sold", sales);
+        Assert.DoesNotContain("Bob Vase sold", sales);
+    }
+
+    [Fact]
+    public async Task A_vendor_pos_sale_is_written_with_that_vendor_on_its_items()
+    {
+        var (ws, ann, _) = await SeedAsync();
+        var cart = Get<CartService>();
+
+        Assert.False((await cart.AddByBarcodeForVendorAsync(ws, ann.Id, "BOB1")).ok);
+        Assert.True((await cart.AddByBarcodeForVendorAsync(ws, ann.Id, "ANN1")).ok);
+        Assert.True((await cart.AddManualItemForVendorAsync(ws, ann.Id, "Scarf", 4m, true, "A1")).ok);
+        var (ok, err, saleId) = await cart.CompleteSaleAsync();
+
+        Assert.True(ok, err);
+        await using var db = Db();
+        var items = await db.SaleItems.Where(i => i.SaleId == saleId).ToListAsync();
+        Assert.Equal(["Ann Mug", "Scarf"], items.Select(i => i.NameSnapshot).Order());
+        Assert.All(items, i => Assert.Equal(ann.Id, i.VendorId));
+    }
+
+    [Fact]
+    public async Task The_vendors_payout_list_shows_the_owners_statement()
+    {
+        var (ws, ann, _) = await SeedAsync();
+        var id = await Get<VendorPayoutStatementService>().GenerateDraftAsync(ws, ann.Id, DateTime.UtcNow.AddDays(-7), DateTime.UtcNow, "owner");
+        var (client, _, _) = await AcceptInviteAsync(ann);
+
+        var html = await client.GetStringAsync("/vendor/payouts");
+
+        await using var db = Db();
+        Assert.Contains((await db.VendorPayoutStatements.SingleAsync(s => s.Id == id)).StatementNumber, html);
+    }
+}
