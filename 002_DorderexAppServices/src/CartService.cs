@@ -585,7 +585,7 @@ namespace Dorderex.App.Services
                     if (product != null)
                     {
                         product.OnHand -= line.Quantity;
-                        product.QuantityOnHand -= line.Quantity;
+                        product.UpdatedUtc = now;
                     }
                 }
 

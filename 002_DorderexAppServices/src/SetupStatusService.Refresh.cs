@@ -46,10 +46,12 @@ public sealed partial class SetupStatusService
             var state = await new WorkspaceSetupEvaluator(db).EvaluateAsync(ws.Id, ct);
             var done = (state.SettingsComplete ? 1 : 0) + (state.HasProducts ? 1 : 0) + (state.HasFirstSale ? 1 : 0);
 
-            await SyncWorkspaceSetupCompletionAsync(db, ws, state.IsComplete, ct);
+            // Settings and a product are required; the first sale is only recommended (onboarding).
+            var complete = state.SettingsComplete && state.HasProducts;
+            await SyncWorkspaceSetupCompletionAsync(db, ws, complete, ct);
 
             Set(true, true, hasLocalAccess, ws.Id, state.SettingsComplete, state.HasProducts, state.HasFirstSale,
-                state.IsComplete || ws.IsSetupComplete, true, done * 100 / 3);
+                complete || ws.IsSetupComplete, true, done * 100 / 3);
         }
         finally
         {

@@ -12,7 +12,7 @@
         getUserAgent: function () { return navigator.userAgent || ""; },
         focusScan: function (id) {
             var el = document.getElementById(id);
-            if (!el || el.disabled) return;
+            if (!el || el.disabled || keepsFocus(document.activeElement)) return;
             el.focus({ preventScroll: true });
             try { el.select(); } catch (e) { }
         },

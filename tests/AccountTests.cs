@@ -1,0 +1,91 @@
+using System.Security.Claims;
+using System.Text.RegularExpressions;
+using Dorderex.App.Services;
+using Dorderex.Data;
+using Dorderex.Data.Entities;
+using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Dorderex.Tests;
+
+public sealed class AccountTests(LocalAppFactory app) : IClassFixture<LocalAppFactory>
+{
+    HttpClient Client() => app.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+
+    /// <summary>Posts a form with the antiforgery token the page at <paramref name="page"/> issues; returns the redirect.</summary>
+    static async Task<string?> PostAsync(HttpClient c, string page, string action, params string[] kv)
+    {
+        var token = Regex.Match(await c.GetStringAsync(page), "name=\"__RequestVerificationToken\"[^>]*value=\"([^\"]+)\"").Groups[1].Value;
+        var form = new List<KeyValuePair<string, string>> { new("__RequestVerificationToken", token) };
+        for (var i = 0; i < kv.Length; i += 2) form.Add(new(kv[i], kv[i + 1]));
+        return (await c.PostAsync(action, new FormUrlEncodedContent(form))).Headers.Location?.OriginalString;
+    }
+
+    [Fact]
+    public async Task Setup_creates_workspace_and_its_admin()
+    {
+        var to = await PostAsync(Client(), "/setup", "/setup/finish", "StoreName", "Corner Shop", "Email", "admin@cornershop.com",
+            "Username", "admin", "Password", "secret123", "ConfirmPassword", "secret123");
+        Assert.Equal("/onboarding", to);
+
+        using var scope = app.Services.CreateScope();
+        var users = scope.ServiceProvider.GetRequiredService<UserManager<ApplicationUser>>();
+        var admin = (await users.FindByNameAsync("admin"))!;
+        Assert.True(await users.IsInRoleAsync(admin, "Admin"));
+        Assert.Equal("Corner Shop", (await scope.ServiceProvider.GetRequiredService<AppDbContext>().Workspaces.SingleAsync(w => w.Id == admin.WorkspaceId)).Name);
+    }
+
+    [Fact]
+    public async Task Signup_then_login_with_right_and_wrong_password()
+    {
+        var to = await PostAsync(Client(), "/signup", "/auth/signup", "workspaceName", "Second Shop", "email", "owner@secondshop.com",
+            "password", "password1", "confirmPassword", "password1", "formStartedUtcTicks", DateTime.UtcNow.AddSeconds(-5).Ticks.ToString());
+        Assert.Equal("/owner/dashboard", to);
+
+        var c = Client();
+        to = await PostAsync(c, "/login", "/auth/login", "email", "owner@secondshop.com", "password", "wrong-password");
+        Assert.StartsWith("/login?error=Invalid%20login%20attempt.", to);
+
+        to = await PostAsync(c, "/login", "/auth/login", "email", "owner@secondshop.com", "password", "password1", "returnUrl", "/onboarding");
+        Assert.Equal("/starting.html?mode=start&target=%2Fonboarding", to);
+        Assert.True((await c.GetAsync("/auth/ping")).IsSuccessStatusCode);
+    }
+
+    [Fact]
+    public async Task Forgot_password_with_unknown_email_gets_the_local_note()
+    {
+        var to = await PostAsync(Client(), "/forgot", "/auth/forgot-password", "email", "nobody@nowhere.com");
+        Assert.Equal("/forgot?msg=Local%20mode%20does%20not%20support%20email%20password%20reset.", to);
+    }
+
+    [Fact]
+    public async Task Setup_progress_for_a_new_and_a_set_up_workspace()
+    {
+        using var scope = app.Services.CreateScope();
+        var sp = scope.ServiceProvider;
+        var ws = await sp.GetRequiredService<WorkspaceProvisioningService>().CreateWorkspaceShellAsync("Progress Shop", "");
+        var user = new ApplicationUser { UserName = "progress@progressshop.com", Email = "progress@progressshop.com", WorkspaceId = ws };
+        await sp.GetRequiredService<UserManager<ApplicationUser>>().CreateAsync(user, "password1");
+        ((IHostEnvironmentAuthenticationStateProvider)sp.GetRequiredService<AuthenticationStateProvider>()).SetAuthenticationState(Task.FromResult(
+            new AuthenticationState(new ClaimsPrincipal(new ClaimsIdentity([new Claim(ClaimTypes.NameIdentifier, user.Id)], "test")))));
+
+        var setup = sp.GetRequiredService<SetupStatusService>();
+        await setup.RefreshAsync();
+        Assert.True(setup.IsProvisioned);
+        Assert.Equal(0, setup.ProgressPercent);
+        Assert.False(setup.IsSetupComplete);
+
+        var db = sp.GetRequiredService<AppDbContext>();
+        db.AppSettings.Add(new AppSetting { WorkspaceId = ws, ReceiptHeader = "Progress Shop", UpdatedUtc = DateTime.UtcNow });
+        db.Products.Add(new Product { WorkspaceId = ws, Name = "Mug", Barcode = "1001" });
+        db.Sales.Add(new Sale { WorkspaceId = ws, SaleNumber = "S-1", SaleUtc = DateTime.UtcNow });
+        await db.SaveChangesAsync();
+
+        await setup.InvalidateAndRefreshAsync();
+        Assert.Equal(100, setup.ProgressPercent);
+        Assert.True(setup.IsSetupComplete);
+    }
+}
