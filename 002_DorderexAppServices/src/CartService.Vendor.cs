@@ -12,8 +12,10 @@ namespace Dorderex.App.Services
         public async Task<(bool Ok, string Message)> IsLookupCodeAvailableAsync(System.Guid workspaceId, string lookupCode)
         {
             var code = (lookupCode ?? "").Trim();
+            var compact = CompactLookupCode(code);
             await using var db = await _dbFactory.CreateDbContextAsync();
-            return await db.Products.AnyAsync(x => x.WorkspaceId == workspaceId && x.LookupCode == code)
+            return await db.Products.AnyAsync(x => x.WorkspaceId == workspaceId && x.LookupCode != null
+                    && x.LookupCode.Replace("-", "").Replace(" ", "").ToUpper() == compact)
                 ? (false, $"Lookup code {code} is already in use.")
                 : (true, "");
         }
@@ -35,12 +37,13 @@ namespace Dorderex.App.Services
         {
             SetWorkspace(workspaceId);
             await using var db = await _dbFactory.CreateDbContextAsync();
-            var (vendor, location) = await FindVendorLocationAsync(db, workspaceId, vendorId, lookupCode);
+            var (vendor, location, itemNumber) = await FindVendorLocationAsync(db, workspaceId, vendorId, lookupCode);
             if (vendor is null || location is null) return (false, "Selected location is not valid for this vendor.");
 
             var extra = await db.AppSettings.AsNoTracking().Where(x => x.WorkspaceId == workspaceId)
                 .OrderByDescending(x => x.UpdatedUtc).Select(x => x.NoUploadExtraCommissionPercent).FirstOrDefaultAsync();
-            var desc = string.IsNullOrWhiteSpace(name) ? lookupCode.Trim() : name.Trim();
+            var tag = itemNumber == "" ? location.LocationCode : VendorTagCode.Build(location.LocationCode, itemNumber);
+            var desc = string.IsNullOrWhiteSpace(name) ? tag : name.Trim();
             try
             {
                 AddManualLine(new ManualCartLineInput
@@ -51,7 +54,7 @@ namespace Dorderex.App.Services
                     VendorId = vendor.Id,
                     VendorName = vendor.DisplayName,
                     LocationId = location.Id,
-                    LocationCode = lookupCode.Trim(),
+                    LocationCode = tag,
                     IsManualVendorItem = true,
                     StandardCommissionPercent = vendor.CommissionPercent,
                     NoUploadExtraCommissionPercent = extra
@@ -71,11 +74,9 @@ namespace Dorderex.App.Services
         {
             await using (var db = await _dbFactory.CreateDbContextAsync())
             {
-                var (vendor, location) = await FindVendorLocationAsync(db, workspaceId, vendorId, lookupCode);
+                var (vendor, location, itemNumber) = await FindVendorLocationAsync(db, workspaceId, vendorId, lookupCode);
                 if (vendor is null || location is null) return (false, "Selected location is not valid for this vendor.");
 
-                var tag = lookupCode.Trim();
-                var itemNumber = tag.Substring(location.LocationCode.Length);
                 db.Products.Add(new Product
                 {
                     WorkspaceId = workspaceId,
@@ -87,8 +88,8 @@ namespace Dorderex.App.Services
                     ShowOnline = true,
                     VendorId = vendor.Id,
                     LocationId = location.Id,
-                    VendorItemNumber = string.IsNullOrWhiteSpace(itemNumber) ? null : itemNumber,
-                    LookupCode = tag,
+                    VendorItemNumber = itemNumber == "" ? null : itemNumber,
+                    LookupCode = itemNumber == "" ? null : VendorTagCode.Build(location.LocationCode, itemNumber),
                     CreatedUtc = DateTime.UtcNow,
                     UpdatedUtc = DateTime.UtcNow
                 });
@@ -99,7 +100,11 @@ namespace Dorderex.App.Services
             return ok ? (true, "Added to inventory and cart.") : (false, msg);
         }
 
-        private static async Task<(Vendor? vendor, Location? location)> FindVendorLocationAsync(AppDbContext db, System.Guid workspaceId, int vendorId, string lookupCode)
+        /// <summary>
+        /// The vendor and the assigned booth whose code starts the tag; the rest of the tag is the
+        /// item number.
+        /// </summary>
+        private static async Task<(Vendor? vendor, Location? location, string itemNumber)> FindVendorLocationAsync(AppDbContext db, System.Guid workspaceId, int vendorId, string lookupCode)
         {
             var tag = (lookupCode ?? "").Trim();
             var vendor = await db.Vendors.AsNoTracking().FirstOrDefaultAsync(x => x.Id == vendorId && x.WorkspaceId == workspaceId && x.IsActive);
@@ -111,7 +116,7 @@ namespace Dorderex.App.Services
                 .Where(l => l.LocationCode != "" && tag.StartsWith(l.LocationCode, StringComparison.OrdinalIgnoreCase))
                 .OrderByDescending(l => l.LocationCode.Length)
                 .FirstOrDefault();
-            return (vendor, location);
+            return (vendor, location, location is null ? "" : tag[location.LocationCode.Length..].Trim());
         }
     }
 }

@@ -207,6 +207,8 @@ namespace Dorderex.UI.Pages.Vendor.Pages
 
                 if (_pendingImageFile is not null)
                 {
+                    // A new product is saved first, so its id names the image folder.
+                    if (EditTarget is null) { await db.SaveChangesAsync(); EditTarget = entity; }
                     var relative = await SavePendingProductImageAsync(_pendingImageFile, entity.Barcode);
                     entity.ImageUrl = relative;
                     entity.ImageUpdatedUtc = DateTime.UtcNow;
