@@ -71,6 +71,7 @@ public sealed class PosTests : IDisposable
         Assert.Equal(["Book", "Lamp"], sale.Items.Select(i => i.NameSnapshot).Order());
         Assert.Equal((PaymentType.Cash, 16m), (sale.Payments.Single().PaymentType, sale.Payments.Single().Amount));
         Assert.Equal(2, (await Db.Products.AsNoTracking().FirstAsync(p => p.Barcode == "A1" && p.WorkspaceId == ws)).OnHand);
+        Assert.Equal("Sale", (await Db.ActivityLogs.SingleAsync(a => a.WorkspaceId == ws)).EntityType);
     }
 
     [Fact]

@@ -624,6 +624,7 @@ namespace Dorderex.App.Services
                 }
 
                 db.Sales.Add(sale);
+                db.ActivityLogs.Add(new ActivityLog { WorkspaceId = _workspaceId, EntityType = "Sale", ActionType = "Completed", EntityId = sale.SaleNumber, Summary = $"Sale {sale.SaleNumber} completed: {sale.Total:C}", CreatedUtc = now });
 
                 try
                 {

@@ -245,6 +245,7 @@ public partial class Products : ComponentBase
                 product.YouTubeUrl = youTubeUrl;
             }
 
+            db.ActivityLogs.Add(new ActivityLog { WorkspaceId = wid.Value, EntityType = "Product", ActionType = EditTarget is null ? "Created" : "Updated", Summary = $"Product {name} saved", CreatedUtc = DateTime.UtcNow });
             await db.SaveChangesAsync();
 
             // ✅ Save image to:
