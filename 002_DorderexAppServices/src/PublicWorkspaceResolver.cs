@@ -15,15 +15,18 @@ public class PublicWorkspaceResolver
     private readonly IDbContextFactory<AppDbContext> _dbFactory;
     private readonly IHttpContextAccessor _httpContextAccessor;
     private readonly PublicWorkspaceContext _currentContext;
+    private readonly string _rootHost;
 
     public PublicWorkspaceResolver(
         IDbContextFactory<AppDbContext> dbFactory,
         IHttpContextAccessor httpContextAccessor,
-        PublicWorkspaceContext currentContext)
+        PublicWorkspaceContext currentContext,
+        IConfiguration config)
     {
         _dbFactory = dbFactory;
         _httpContextAccessor = httpContextAccessor;
         _currentContext = currentContext;
+        _rootHost = (config["Public:RootHost"] ?? "dorderex.com").Trim().ToLowerInvariant();
     }
 
     public async Task<PublicWorkspaceContext?> ResolveAsync(string? hostOverride = null)
@@ -44,13 +47,13 @@ public class PublicWorkspaceResolver
         // Any host under the platform domain except the apex and www is treated as a subdomain
         // slug, e.g. "acme.dorderex.com" gives slug "acme"; everything else falls through to the
         // custom-domain lookup.
-        if (host.EndsWith(".dorderex.com", StringComparison.OrdinalIgnoreCase) &&
-            host != "dorderex.com" &&
-            host != "www.dorderex.com")
+        if (host.EndsWith("." + _rootHost, StringComparison.OrdinalIgnoreCase) &&
+            host != _rootHost &&
+            host != "www." + _rootHost)
         {
             // Strips the suffix by length, which holds because EndsWith matched it
             // case-insensitively and NormalizeHost already lowercased the host.
-            var slug = host[..^".dorderex.com".Length];
+            var slug = host[..^(_rootHost.Length + 1)];
             var subdomainSettings = await ResolveSettingsBySlugAsync(db, slug);
 
             // Public settings slug takes priority; the workspace's own PublicSlug is only a
@@ -115,15 +118,15 @@ public class PublicWorkspaceResolver
             }
         }
 
-        // Host form "vendor.workspace.dorderex.com" needs at least three dots, e.g.
+        // Host form "vendor.workspace.{root host}" needs two dots more than the root host, e.g.
         // "bob.acme.dorderex.com" gives vendor "bob", workspace "acme". When it applies it replaces
         // both slugs, including one already found.
         if ((string.IsNullOrWhiteSpace(workspaceSlug) || string.IsNullOrWhiteSpace(vendorSlug)) &&
             !string.IsNullOrWhiteSpace(host) &&
-            host.EndsWith(".dorderex.com", StringComparison.OrdinalIgnoreCase) &&
-            host.Count(x => x == '.') >= 3)
+            host.EndsWith("." + _rootHost, StringComparison.OrdinalIgnoreCase) &&
+            host.Count(x => x == '.') >= _rootHost.Count(x => x == '.') + 2)
         {
-            var parts = host[..^".dorderex.com".Length].Split('.', StringSplitOptions.RemoveEmptyEntries);
+            var parts = host[..^(_rootHost.Length + 1)].Split('.', StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length >= 2)
             {
                 vendorSlug = NormalizeSlug(parts[0]);

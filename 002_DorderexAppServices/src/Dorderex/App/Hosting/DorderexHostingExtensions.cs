@@ -71,8 +71,17 @@ public static class DorderexHostingExtensions
         services.AddScoped<EmailSender>();
         services.AddScoped<IEmailSender>(sp => sp.GetRequiredService<EmailSender>());
         services.AddScoped<IAppEmailSender>(sp => sp.GetRequiredService<EmailSender>());
-        // Pages call their own server with relative URLs.
-        services.AddScoped(sp => new HttpClient { BaseAddress = new Uri(sp.GetRequiredService<NavigationManager>().BaseUri) });
+        // Pages call their own server, also under a workspace's *.localhost name, which resolves to this machine.
+        services.AddScoped(sp => new HttpClient(new SocketsHttpHandler
+        {
+            ConnectCallback = async (c, ct) =>
+            {
+                var socket = new System.Net.Sockets.Socket(System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp) { NoDelay = true };
+                await socket.ConnectAsync(c.DnsEndPoint.Host.EndsWith(".localhost", StringComparison.OrdinalIgnoreCase)
+                    ? new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, c.DnsEndPoint.Port) : c.DnsEndPoint, ct);
+                return new System.Net.Sockets.NetworkStream(socket, ownsSocket: true);
+            }
+        }) { BaseAddress = new Uri(sp.GetRequiredService<NavigationManager>().BaseUri) });
 
         // Identity
         services.AddIdentity<ApplicationUser, IdentityRole>(options =>

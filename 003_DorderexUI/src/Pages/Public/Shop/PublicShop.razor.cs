@@ -1650,7 +1650,7 @@ public class PublicShop : ComponentBase
             allProducts = await query
                 .Include(x => x.Vendor)
                 .Include(x => x.Location)
-                .OrderBy(x => Guid.NewGuid())
+                .OrderBy(x => EF.Functions.Random())
                 .Take(500)
                 .ToListAsync();
         }
@@ -1659,7 +1659,7 @@ public class PublicShop : ComponentBase
             // Store mode skips the Vendor and Location includes because the cards and table only
             // show vendor and booth data in vendor market mode.
             allProducts = await query
-                .OrderBy(x => Guid.NewGuid())
+                .OrderBy(x => EF.Functions.Random())
                 .Take(500)
                 .ToListAsync();
         }
