@@ -83,12 +83,13 @@ public sealed class PublicSiteTests(WebAppFactory f) : IClassFixture<WebAppFacto
     }
 
     [Fact]
-    public async Task Newsletter_signup_and_vendor_application_are_stored()
+    public async Task Newsletter_signup_vendor_application_and_contact_message_are_stored()
     {
         var (ws, _, _) = await SeedAsync("join");
         await using var ctx = await VisitAsync("join");
         var news = ctx.Render<Newsletter>();
         var apply = ctx.Render<PublicVendorApply>();
+        var contact = ctx.Render<PublicContact>();
         await Task.Delay(6100);
 
         news.Find("input[type=email]").Change("fan@shoppers-mail.com");
@@ -102,10 +103,15 @@ public sealed class PublicSiteTests(WebAppFactory f) : IClassFixture<WebAppFacto
         apply.FindAll("select")[0].Change("Crafts / Handmade");
         apply.FindAll("select")[1].Change("Small booth");
         await apply.Find("form").SubmitAsync();
+        string[] message = ["Ann", "ann@mail.com", "", "Hours", "Open Sunday?"];
+        for (var i = 0; i < message.Length; i++)
+            contact.FindAll("input, textarea")[i].Change(message[i]);
+        await contact.Find("form").SubmitAsync();
 
         await using var db = Db();
         Assert.Equal("public-newsletter-page", (await db.NewsletterSignups.SingleAsync(x => x.WorkspaceId == ws)).Source);
         Assert.Equal("Bo Crafts", (await db.VendorApplications.SingleAsync(x => x.WorkspaceId == ws)).BusinessName);
+        Assert.Equal("Open Sunday?", (await db.PublicContactMessages.SingleAsync(x => x.WorkspaceId == ws && x.Status == "New")).Message);
     }
 
     [Fact]
