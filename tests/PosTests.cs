@@ -130,15 +130,10 @@ public sealed class PosTests : IDisposable
     /// <summary>A client signed in as the workspace's Admin, with the Local licence check answered yes.</summary>
     private HttpClient SignedIn(string userId) => _app.WithWebHostBuilder(b => b.ConfigureTestServices(s =>
     {
-        s.AddSingleton<ILocalAccessStatusService, Licensed>();
+        s.AddSingleton<ILocalAccessStatusService, LicensedInTest>();
         s.AddAuthentication(o => o.DefaultScheme = o.DefaultAuthenticateScheme = o.DefaultChallengeScheme = "Test")
             .AddScheme<AuthenticationSchemeOptions, TestAuth>("Test", o => o.ClaimsIssuer = userId);
     })).CreateClient(new() { AllowAutoRedirect = false });
-
-    private sealed class Licensed : ILocalAccessStatusService
-    {
-        public Task<bool> HasLocalAccessAsync(CancellationToken ct = default) => Task.FromResult(true);
-    }
 
     private sealed class TestAuth(IOptionsMonitor<AuthenticationSchemeOptions> o, ILoggerFactory l, UrlEncoder e)
         : AuthenticationHandler<AuthenticationSchemeOptions>(o, l, e)

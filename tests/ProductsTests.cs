@@ -27,11 +27,6 @@ namespace Dorderex.Tests;
 /// </summary>
 public sealed class ProductsTests : IDisposable
 {
-    private sealed class Activated : ILocalAccessStatusService
-    {
-        public Task<bool> HasLocalAccessAsync(CancellationToken ct = default) => Task.FromResult(true);
-    }
-
     private const string Password = "Passw0rd!x";
     private readonly LocalAppFactory _local = new();
     private readonly WebApplicationFactory<Dorderex.Local.App> _app;
@@ -39,7 +34,7 @@ public sealed class ProductsTests : IDisposable
 
     public ProductsTests()
     {
-        _app = _local.WithWebHostBuilder(b => b.ConfigureTestServices(s => s.AddScoped<ILocalAccessStatusService, Activated>()));
+        _app = _local.WithWebHostBuilder(b => b.ConfigureTestServices(s => s.AddScoped<ILocalAccessStatusService, LicensedInTest>()));
         _scope = _app.Services.CreateScope();
     }
 

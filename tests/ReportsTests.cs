@@ -28,7 +28,7 @@ public sealed class ReportsTests : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        _app = new LocalAppFactory().WithWebHostBuilder(b => b.ConfigureTestServices(s => s.AddSingleton<ILocalAccessStatusService, Licensed>()));
+        _app = new LocalAppFactory().WithWebHostBuilder(b => b.ConfigureTestServices(s => s.AddSingleton<ILocalAccessStatusService, LicensedInTest>()));
         _client = _app.CreateClient(new() { AllowAutoRedirect = false });
         var token = Regex.Match(await _client.GetStringAsync("/setup"), "__RequestVerificationToken\"[^>]*value=\"([^\"]+)\"").Groups[1].Value;
         await _client.PostAsync("/setup/finish", new FormUrlEncodedContent(new Dictionary<string, string>
@@ -126,8 +126,4 @@ public sealed class ReportsTests : IAsyncLifetime
         Assert.Contains($"rp-summary-value\">{3m:C}", html);
     }
 
-    private sealed class Licensed : ILocalAccessStatusService
-    {
-        public Task<bool> HasLocalAccessAsync(CancellationToken ct = default) => Task.FromResult(true);
-    }
 }

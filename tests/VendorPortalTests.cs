@@ -17,16 +17,11 @@ namespace Dorderex.Tests;
 /// </summary>
 public sealed class VendorPortalTests : IDisposable
 {
-    private sealed class Licensed : ILocalAccessStatusService
-    {
-        public Task<bool> HasLocalAccessAsync(CancellationToken ct = default) => Task.FromResult(true);
-    }
-
     private const string Password = "Vendor-pass1";
     private readonly LocalAppFactory _local = new();
     private readonly WebApplicationFactory<Dorderex.Local.App> _app;
 
-    public VendorPortalTests() => _app = _local.WithWebHostBuilder(b => b.ConfigureTestServices(s => s.AddScoped<ILocalAccessStatusService, Licensed>()));
+    public VendorPortalTests() => _app = _local.WithWebHostBuilder(b => b.ConfigureTestServices(s => s.AddScoped<ILocalAccessStatusService, LicensedInTest>()));
 
     public void Dispose()
     {
