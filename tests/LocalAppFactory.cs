@@ -16,11 +16,3 @@ public sealed class LocalAppFactory : WebApplicationFactory<Dorderex.Local.App>
         builder.UseSetting("Licensing:ActivationStorePath", Path.Combine(DataDir, "activation.json"));
     }
 }
-
-/// <summary>
-/// Answers the Local licence check with yes; only a test's own services use it.
-/// </summary>
-public sealed class LicensedInTest : Dorderex.Core.Services.ILocalAccessStatusService
-{
-    public Task<bool> HasLocalAccessAsync(CancellationToken ct = default) => Task.FromResult(true);
-}

@@ -14,7 +14,7 @@ using Microsoft.Extensions.Options;
 namespace Dorderex.Tests;
 
 /// <summary>
-/// Owner POS: the cart service as the POS page drives it, and the pages it leads to.
+/// Owner POS on the Local start as it starts here (no licence activated): the cart service as the POS page drives it, and the pages it leads to.
 /// </summary>
 public sealed class PosTests : IDisposable
 {
@@ -127,10 +127,9 @@ public sealed class PosTests : IDisposable
         Assert.Contains("Lamp", html);
     }
 
-    /// <summary>A client signed in as the workspace's Admin, with the Local licence check answered yes.</summary>
+    /// <summary>A client signed in as the workspace's Admin.</summary>
     private HttpClient SignedIn(string userId) => _app.WithWebHostBuilder(b => b.ConfigureTestServices(s =>
     {
-        s.AddSingleton<ILocalAccessStatusService, LicensedInTest>();
         s.AddAuthentication(o => o.DefaultScheme = o.DefaultAuthenticateScheme = o.DefaultChallengeScheme = "Test")
             .AddScheme<AuthenticationSchemeOptions, TestAuth>("Test", o => o.ClaimsIssuer = userId);
     })).CreateClient(new() { AllowAutoRedirect = false });

@@ -15,7 +15,6 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc.Testing;
-using Microsoft.AspNetCore.TestHost;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using ZXing.OneD;
@@ -23,26 +22,20 @@ using ZXing.OneD;
 namespace Dorderex.Tests;
 
 /// <summary>
-/// Owner products, lookup and labels on the Local start, with local access granted by the test.
+/// Owner products, lookup and labels on the Local start as it starts here: no licence activated.
 /// </summary>
 public sealed class ProductsTests : IDisposable
 {
     private const string Password = "Passw0rd!x";
-    private readonly LocalAppFactory _local = new();
-    private readonly WebApplicationFactory<Dorderex.Local.App> _app;
+    private readonly LocalAppFactory _app = new();
     private readonly IServiceScope _scope;
 
-    public ProductsTests()
-    {
-        _app = _local.WithWebHostBuilder(b => b.ConfigureTestServices(s => s.AddScoped<ILocalAccessStatusService, LicensedInTest>()));
-        _scope = _app.Services.CreateScope();
-    }
+    public ProductsTests() => _scope = _app.Services.CreateScope();
 
     public void Dispose()
     {
         _scope.Dispose();
         _app.Dispose();
-        _local.Dispose();
     }
 
     private AppDbContext NewDb() => _app.Services.GetRequiredService<IDbContextFactory<AppDbContext>>().CreateDbContext();
@@ -92,14 +85,16 @@ public sealed class ProductsTests : IDisposable
         cut.FindAll("button").First(b => b.TextContent.Trim() == text).Click();
 
     [Fact]
-    public async Task Owner_pages_render_for_a_signed_in_admin()
+    public async Task Owner_pages_render_for_a_signed_in_admin_with_the_pos_link_locked_until_activation()
     {
         var client = await SignInAsync(await AdminAsync());
         foreach (var (url, text) in new[] { ("/owner/products", "Add product"), ("/owner/products?tab=csv", "Download template"), ("/owner/lookup", "Quick Add") })
         {
             var res = await client.GetAsync(url);
             Assert.Equal(HttpStatusCode.OK, res.StatusCode);
-            Assert.Contains(text, await res.Content.ReadAsStringAsync());
+            var html = await res.Content.ReadAsStringAsync();
+            Assert.Contains(text, html);
+            Assert.Contains("st-owner-topbar-cta disabled", html);
         }
     }
 

@@ -1,34 +1,30 @@
 using System.Text.RegularExpressions;
 using Bunit;
-using Dorderex.Core.Services;
 using Dorderex.Data;
 using Dorderex.Data.Entities;
 using Dorderex.UI.Pages.Owner.Reports;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Identity;
-using Microsoft.AspNetCore.Mvc.Testing;
-using Microsoft.AspNetCore.TestHost;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Dorderex.Tests;
 
 /// <summary>
-/// Owner reports in the Local start, signed in as the Admin that /setup made, on sales written here:
+/// Owner reports in the Local start as it starts here (no licence activated), signed in as the Admin that /setup made, on sales written here:
 /// two sales on the first day, one late on the range's last day, one the day after (outside).
 /// </summary>
 public sealed class ReportsTests : IAsyncLifetime
 {
     private readonly BunitContext _ctx = new();
-    private WebApplicationFactory<Dorderex.Local.App> _app = default!;
+    private readonly LocalAppFactory _app = new();
     private HttpClient _client = default!;
     private static readonly DateTime D1 = DateTime.Today.AddDays(-3), D2 = DateTime.Today.AddDays(-2);
     private static string Range => $"?from={D1:yyyy-MM-dd}&to={D2:yyyy-MM-dd}";
 
     public async Task InitializeAsync()
     {
-        _app = new LocalAppFactory().WithWebHostBuilder(b => b.ConfigureTestServices(s => s.AddSingleton<ILocalAccessStatusService, LicensedInTest>()));
         _client = _app.CreateClient(new() { AllowAutoRedirect = false });
         var token = Regex.Match(await _client.GetStringAsync("/setup"), "__RequestVerificationToken\"[^>]*value=\"([^\"]+)\"").Groups[1].Value;
         await _client.PostAsync("/setup/finish", new FormUrlEncodedContent(new Dictionary<string, string>
@@ -110,17 +106,16 @@ public sealed class ReportsTests : IAsyncLifetime
         => Assert.Contains($"{D1:yyyy-MM-dd},2,50.00,3.00,0.00,50.00", await CsvAsync<ReportsProfit>());
 
     [Fact]
-    public void Vendors_split_gross_into_commission_rent_and_net()
+    public async Task Vendor_reports_stay_locked_on_the_hub_without_a_vendor_market_licence()
     {
-        var cut = Render<ReportsVendors>();
-        Assert.Equal(new[] { "Booth 7" }.Concat(new[] { 40m, 4m, 5m, 31m }.Select(x => x.ToString("C"))),
-            cut.FindAll("tbody td").Select(td => td.TextContent.Trim()));
+        var hub = await _client.GetStringAsync("/owner/reports");
+        Assert.Contains("href=\"/owner/reports/daily\"", hub);
+        Assert.DoesNotContain("/owner/reports/vendors", hub);
     }
 
     [Fact]
-    public async Task Hub_and_overview_render_through_the_layout_with_the_range_totals()
+    public async Task Overview_renders_through_the_layout_with_the_range_totals()
     {
-        Assert.Contains("href=\"/owner/reports/daily\"", await _client.GetStringAsync("/owner/reports"));
         var html = System.Net.WebUtility.HtmlDecode(await _client.GetStringAsync("/owner/reports/overview" + Range));
         Assert.Contains($"rp-summary-value\">{73m:C}", html);
         Assert.Contains($"rp-summary-value\">{3m:C}", html);

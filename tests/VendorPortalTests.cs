@@ -5,29 +5,21 @@ using Dorderex.Data;
 using Dorderex.Data.Entities;
 using Dorderex.Data.Services;
 using Microsoft.AspNetCore.Identity;
-using Microsoft.AspNetCore.Mvc.Testing;
-using Microsoft.AspNetCore.TestHost;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Dorderex.Tests;
 
 /// <summary>
-/// Vendor portal on the Local start, with local access granted by the test.
+/// Vendor portal, a Web job (vendors are invited and paid from the Web edition's vendor pages), on the Web start
+/// for a market on the growth trial its signup starts.
 /// </summary>
 public sealed class VendorPortalTests : IDisposable
 {
     private const string Password = "Vendor-pass1";
-    private readonly LocalAppFactory _local = new();
-    private readonly WebApplicationFactory<Dorderex.Local.App> _app;
+    private readonly WebAppFactory _app = new();
 
-    public VendorPortalTests() => _app = _local.WithWebHostBuilder(b => b.ConfigureTestServices(s => s.AddScoped<ILocalAccessStatusService, LicensedInTest>()));
-
-    public void Dispose()
-    {
-        _app.Dispose();
-        _local.Dispose();
-    }
+    public void Dispose() => _app.Dispose();
 
     private T Get<T>() where T : notnull => _app.Services.CreateScope().ServiceProvider.GetRequiredService<T>();
     private AppDbContext Db() => Get<IDbContextFactory<AppDbContext>>().CreateDbContext();
@@ -35,22 +27,23 @@ public sealed class VendorPortalTests : IDisposable
     /// <summary>Vendors Ann (booth A1, "Ann Mug" ANN1) and Bob (booth B1, "Bob Vase" BOB1), each with one sale.</summary>
     private async Task<(Guid Ws, Vendor Ann, Vendor Bob)> SeedAsync()
     {
+        var ws = await Get<WorkspaceProvisioningService>().CreateWorkspaceShellAsync("Market", "growth");
+        await Get<IBillingGate>().EnsureTrialStartedAsync(ws);
         await using var db = Db();
-        var ws = new Workspace { Id = Guid.NewGuid(), Name = "Market", IsSetupComplete = true, CreatedUtc = DateTime.UtcNow };
-        Vendor V(string name) => new() { WorkspaceId = ws.Id, DisplayName = name, Email = $"{name.ToLower()}@vendors.test", CommissionPercent = 10m, IsActive = true };
+        Vendor V(string name) => new() { WorkspaceId = ws, DisplayName = name, Email = $"{name.ToLower()}@vendors.test", CommissionPercent = 10m, IsActive = true };
         var (ann, bob) = (V("Ann"), V("Bob"));
-        db.AddRange(ws, ann, bob, new AppSetting { WorkspaceId = ws.Id, EnableVendorPos = true, UpdatedUtc = DateTime.UtcNow });
+        db.AddRange(ann, bob, new AppSetting { WorkspaceId = ws, EnableVendorPos = true, UpdatedUtc = DateTime.UtcNow });
         await db.SaveChangesAsync();
         foreach (var (v, code, name) in new[] { (ann, "A1", "Ann Mug"), (bob, "B1", "Bob Vase") })
         {
-            var loc = new Location { WorkspaceId = ws.Id, LocationCode = code, IsActive = true };
-            var p = new Product { WorkspaceId = ws.Id, Name = name, Barcode = $"{v.DisplayName.ToUpper()}1", Price = 8m, IsActive = true, VendorId = v.Id, Location = loc };
-            db.AddRange(new VendorLocationAssignment { WorkspaceId = ws.Id, VendorId = v.Id, Location = loc, IsPrimary = true, StartUtc = DateTime.UtcNow.AddDays(-1) }, p,
-                new Sale { WorkspaceId = ws.Id, SaleNumber = $"S-{code}", SaleUtc = DateTime.UtcNow, PaymentMethod = "Cash", PaymentStatus = "Paid", Total = 8m,
-                    Items = { new SaleItem { WorkspaceId = ws.Id, Product = p, VendorId = v.Id, NameSnapshot = $"{name} sold", Quantity = 1, UnitPrice = 8m, LineTotal = 8m, CommissionAmountSnapshot = 0.8m } } });
+            var loc = new Location { WorkspaceId = ws, LocationCode = code, IsActive = true };
+            var p = new Product { WorkspaceId = ws, Name = name, Barcode = $"{v.DisplayName.ToUpper()}1", Price = 8m, IsActive = true, VendorId = v.Id, Location = loc };
+            db.AddRange(new VendorLocationAssignment { WorkspaceId = ws, VendorId = v.Id, Location = loc, IsPrimary = true, StartUtc = DateTime.UtcNow.AddDays(-1) }, p,
+                new Sale { WorkspaceId = ws, SaleNumber = $"S-{code}", SaleUtc = DateTime.UtcNow, PaymentMethod = "Cash", PaymentStatus = "Paid", Total = 8m,
+                    Items = { new SaleItem { WorkspaceId = ws, Product = p, VendorId = v.Id, NameSnapshot = $"{name} sold", Quantity = 1, UnitPrice = 8m, LineTotal = 8m, CommissionAmountSnapshot = 0.8m } } });
         }
         await db.SaveChangesAsync();
-        return (ws.Id, ann, bob);
+        return (ws, ann, bob);
     }
 
     /// <summary>Posts the invite form for the vendor; the client keeps the sign-in cookie.</summary>
@@ -98,21 +91,12 @@ public sealed class VendorPortalTests : IDisposable
     }
 
     [Fact]
-    public async Task A_vendor_pos_sale_is_written_with_that_vendor_on_its_items()
+    public async Task Vendor_pos_stays_locked_on_the_trial_until_the_marketplace_plan()
     {
-        var (ws, ann, _) = await SeedAsync();
-        var cart = Get<CartService>();
+        var (_, ann, _) = await SeedAsync();
+        var (client, _, _) = await AcceptInviteAsync(ann);
 
-        Assert.False((await cart.AddByBarcodeForVendorAsync(ws, ann.Id, "BOB1")).ok);
-        Assert.True((await cart.AddByBarcodeForVendorAsync(ws, ann.Id, "ANN1")).ok);
-        Assert.True((await cart.AddManualItemForVendorAsync(ws, ann.Id, "Scarf", 4m, true, "A1")).ok);
-        var (ok, err, saleId) = await cart.CompleteSaleAsync();
-
-        Assert.True(ok, err);
-        await using var db = Db();
-        var items = await db.SaleItems.Where(i => i.SaleId == saleId).ToListAsync();
-        Assert.Equal(["Ann Mug", "Scarf"], items.Select(i => i.NameSnapshot).Order());
-        Assert.All(items, i => Assert.Equal(ann.Id, i.VendorId));
+        Assert.Contains("Vendor POS is available on the Marketplace plan.", await client.GetStringAsync("/vendor/pos"));
     }
 
     [Fact]
