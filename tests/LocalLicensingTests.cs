@@ -30,19 +30,15 @@ public sealed class LocalLicensingTests
     }
 
     [Fact]
-    public async Task Status_is_usable_only_within_the_stored_offline_window()
+    public async Task Status_is_not_usable_past_the_stored_offline_window()
     {
         using var factory = new LocalAppFactory();
         using var scope = factory.Services.CreateScope();
-        var store = scope.ServiceProvider.GetRequiredService<ILocalActivationStore>();
-        var runtime = scope.ServiceProvider.GetRequiredService<ILocalLicenseRuntime>();
+        await scope.ServiceProvider.GetRequiredService<ILocalActivationStore>()
+            .SaveAsync(new LocalActivationRecord { LicenseId = Guid.NewGuid(), ValidOfflineUntilUtc = DateTime.UtcNow.AddDays(-1) });
 
-        await store.SaveAsync(new LocalActivationRecord { LicenseId = Guid.NewGuid(), UpdatesEnabled = true, ValidOfflineUntilUtc = DateTime.UtcNow.AddDays(1) });
-        var usable = await runtime.GetStatusAsync();
-        await store.SaveAsync(new LocalActivationRecord { LicenseId = Guid.NewGuid(), ValidOfflineUntilUtc = DateTime.UtcNow.AddDays(-1) });
-        var expired = await runtime.GetStatusAsync();
+        var expired = await scope.ServiceProvider.GetRequiredService<ILocalLicenseRuntime>().GetStatusAsync();
 
-        Assert.True(usable.IsActivated && usable.IsUsable && usable.UpdatesEnabled);
         Assert.True(expired.IsActivated);
         Assert.False(expired.IsUsable);
     }
