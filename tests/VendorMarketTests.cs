@@ -8,6 +8,7 @@ using Dorderex.App.Services;
 using Dorderex.Data;
 using Dorderex.Data.Entities;
 using Dorderex.Data.Services;
+using Dorderex.UI.Pages.Owner.Reports;
 using Dorderex.UI.Pages.Owner.VendorManagement;
 using Dorderex.UI.Pages.Owner.VendorManagement.Payouts;
 using Microsoft.AspNetCore.Hosting;
@@ -41,6 +42,7 @@ public sealed class VendorMarketTests : IClassFixture<WebAppFactory>, IAsyncLife
         _scope = _app.Services.CreateScope();
         var sp = _scope.ServiceProvider;
         _ws = await sp.GetRequiredService<WorkspaceProvisioningService>().CreateWorkspaceShellAsync("Market", "growth");
+        await sp.GetRequiredService<Dorderex.Core.Services.IBillingGate>().EnsureTrialStartedAsync(_ws);
         var user = new ApplicationUser { UserName = $"{_ws}@x.test", Email = $"{_ws}@x.test", WorkspaceId = _ws };
         var users = sp.GetRequiredService<UserManager<ApplicationUser>>();
         Assert.True((await users.CreateAsync(user, "password123")).Succeeded);
@@ -171,5 +173,17 @@ public sealed class VendorMarketTests : IClassFixture<WebAppFactory>, IAsyncLife
         await using var db = Db();
         Assert.Equal("Vendor Created", (await db.VendorApplications.FindAsync(app.Id))!.Status);
         Assert.True(await db.Vendors.AnyAsync(x => x.WorkspaceId == _ws && x.DisplayName == "Ann's Art" && x.Email == "ann@x.test" && x.IsActive));
+    }
+
+    [Fact]
+    public async Task Vendor_report_splits_gross_into_commission_rent_and_net()
+    {
+        var vendor = await Add(new Vendor { WorkspaceId = _ws, DisplayName = "Booth 7", CommissionPercent = 10m, MonthlyRent = 5m, IsActive = true });
+        await Add(new Sale { WorkspaceId = _ws, SaleNumber = "V40", SaleUtc = DateTime.UtcNow, Items = { new SaleItem { WorkspaceId = _ws, VendorId = vendor.Id, LineTotal = 40m } } });
+        var cut = _ctx.Render<ReportsVendors>();
+        cut.WaitForState(() => cut.FindAll("tbody td").Count > 0);
+
+        Assert.Equal(new[] { "Booth 7" }.Concat(new[] { 40m, 4m, 5m, 31m }.Select(x => x.ToString("C"))),
+            cut.FindAll("tbody td").Select(td => td.TextContent.Trim()));
     }
 }
