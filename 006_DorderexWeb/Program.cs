@@ -4,7 +4,9 @@ using Dorderex.StandIns;
 using Dorderex.UI.Services;
 using Dorderex.Web;
 
+// As Local: static web assets served outside Development (wwwroot/ holds the uploads).
 var builder = WebApplication.CreateBuilder(args);
+builder.WebHost.UseStaticWebAssets();
 
 builder.Services.AddDorderexCore(builder.Configuration);
 builder.Services.AddSingleton<IAppMode, WebAppMode>();

@@ -3,6 +3,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Dorderex.Core.Services;
 using Dorderex.Data;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.WebUtilities;
@@ -88,5 +89,13 @@ public sealed class WebTests(WebAppFactory f) : IClassFixture<WebAppFactory>
         var r = await Client().GetAsync("/download/local/start");
         Assert.Equal(HttpStatusCode.OK, r.StatusCode);
         Assert.Contains(Get<AppDbContext>().DownloadEvents, d => d.Product == "Dorderex.Local");
+    }
+
+    [Fact]
+    public async Task Production_start_serves_the_static_files_its_pages_load()
+    {
+        var c = f.WithWebHostBuilder(b => b.UseEnvironment("Production")).CreateClient();
+        foreach (var file in new[] { "/_framework/blazor.web.js", "/_content/Dorderex.UI/css/app.css", "/vendor/bootstrap/css/bootstrap.min.css", "/starting.html" })
+            Assert.NotEmpty(await c.GetByteArrayAsync(file));
     }
 }
