@@ -272,6 +272,33 @@ public class Login : ComponentBase
 
         builder.CloseElement(); // form
 
+        // The resend form posts back to this page; its fields bind to Resend, and the onchange
+        // binder keeps Resend.Email current once the page is interactive.
+        if (_needsConfirm && !AppMode.IsLocal)
+        {
+            builder.OpenElement(64, "form");
+            builder.AddAttribute(65, "method", "post");
+            builder.AddAttribute(66, "class", "mt-3");
+            builder.AddAttribute(67, "onsubmit", EventCallback.Factory.Create(this, ResendConfirmation));
+            builder.AddNamedEvent("onsubmit", "resend");
+            builder.OpenComponent<AntiforgeryToken>(68);
+            builder.CloseComponent();
+            builder.OpenElement(69, "input");
+            builder.AddAttribute(70, "class", "form-control st-input mb-2");
+            builder.AddAttribute(71, "name", "Resend.Email");
+            builder.AddAttribute(72, "value", Resend.Email);
+            builder.AddAttribute(73, "onchange", EventCallback.Factory.CreateBinder(this, v => Resend.Email = v, Resend.Email));
+            builder.AddAttribute(74, "placeholder", "you@company.com");
+            builder.CloseElement();
+            builder.OpenElement(75, "button");
+            builder.AddAttribute(76, "class", "st-btn st-btn-outline w-100");
+            builder.AddAttribute(77, "type", "submit");
+            builder.AddAttribute(78, "disabled", _busy);
+            builder.AddMarkupContent(79, "\r\n                    Resend confirmation email\r\n                ");
+            builder.CloseElement();
+            builder.CloseElement(); // resend form
+        }
+
         if (!AppMode.IsLocal)
         {
             builder.OpenElement(55, "div");
