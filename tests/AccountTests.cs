@@ -1,11 +1,13 @@
 using System.Security.Claims;
 using System.Text.RegularExpressions;
 using Dorderex.App.Services;
+using Dorderex.Core.Services;
 using Dorderex.Data;
 using Dorderex.Data.Entities;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -87,5 +89,32 @@ public sealed class AccountTests(LocalAppFactory app) : IClassFixture<LocalAppFa
         await setup.InvalidateAndRefreshAsync();
         Assert.Equal(100, setup.ProgressPercent);
         Assert.True(setup.IsSetupComplete);
+    }
+
+    [Fact]
+    public async Task Web_login_resend_form_mails_a_link_that_confirms_the_account()
+    {
+        var outbox = new Outbox();
+        using var web = new WebAppFactory();
+        var app = web.WithWebHostBuilder(b => b.ConfigureTestServices(s => s.AddSingleton<IEmailSender>(outbox)));
+        var sp = app.Services.CreateScope().ServiceProvider;
+        var users = sp.GetRequiredService<UserManager<ApplicationUser>>();
+        var ws = await sp.GetRequiredService<WorkspaceProvisioningService>().CreateWorkspaceShellAsync("Late Shop", "");
+        var user = new ApplicationUser { UserName = "late@confirmshop.com", Email = "late@confirmshop.com", WorkspaceId = ws };
+        await users.CreateAsync(user, "password1");
+
+        var c = app.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+        const string page = "/login?needsConfirm=1&email=late%40confirmshop.com";
+        Assert.Contains("name=\"Resend.Email\" value=\"late@confirmshop.com\"", await c.GetStringAsync(page));
+        await PostAsync(c, page, page, "_handler", "resend", "Resend.Email", user.Email);
+
+        await c.GetAsync(new Uri(Regex.Match(outbox.Html, "href=\"([^\"]+)\"").Groups[1].Value).PathAndQuery);
+        Assert.True((await app.Services.CreateScope().ServiceProvider.GetRequiredService<AppDbContext>().Users.SingleAsync(u => u.Id == user.Id)).EmailConfirmed);
+    }
+
+    sealed class Outbox : IEmailSender
+    {
+        public string Html = "";
+        public Task SendAsync(string toEmail, string subject, string htmlBody, string? plainText = null) => Task.FromResult(Html = htmlBody);
     }
 }
