@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Claims;
 using System.Text;
 using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
@@ -31,6 +32,8 @@ namespace Dorderex.App.Services
         public PaymentType PaymentType { get; set; }
         public string? ExternalPaymentReference { get; set; }
         public string PaymentStatus { get; set; } = "Paid";
+        /// <summary>The signed-in user ringing up the sale, named on its activity log entry.</summary>
+        public ClaimsPrincipal? Cashier { get; set; }
 
         public CartService(IDbContextFactory<AppDbContext> dbFactory)
         {
@@ -585,6 +588,7 @@ namespace Dorderex.App.Services
                     if (product != null)
                     {
                         product.OnHand -= line.Quantity;
+                        product.QuantityOnHand -= line.Quantity;
                         product.UpdatedUtc = now;
                     }
                 }
@@ -624,7 +628,7 @@ namespace Dorderex.App.Services
                 }
 
                 db.Sales.Add(sale);
-                db.ActivityLogs.Add(new ActivityLog { WorkspaceId = _workspaceId, EntityType = "Sale", ActionType = "Completed", EntityId = sale.SaleNumber, Summary = $"Sale {sale.SaleNumber} completed: {sale.Total:C}", CreatedUtc = now });
+                db.ActivityLogs.Add(new ActivityLog { WorkspaceId = _workspaceId, EntityType = "Sale", ActionType = "Completed", EntityId = sale.SaleNumber, ActorUserId = Cashier?.FindFirstValue(ClaimTypes.NameIdentifier), ActorName = Cashier?.Identity?.Name, Summary = $"Sale {sale.SaleNumber} completed: {sale.Total:C}", CreatedUtc = now });
 
                 try
                 {

@@ -762,6 +762,7 @@ public partial class Pos : ComponentBase, IDisposable
 
         try
         {
+            Cart.Cashier = (await AuthStateProvider.GetAuthenticationStateAsync()).User;
             var (ok, err, saleId) = await Cart.CompleteSaleAsync();
 
             // A success flag without a sale id is treated as a failure, because the receipt page

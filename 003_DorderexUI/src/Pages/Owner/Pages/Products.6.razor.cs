@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.EntityFrameworkCore;
+using System.Security.Claims;
 using Dorderex.App.Services;
 using Dorderex.Data;
 using Dorderex.Data.Entities;
@@ -245,7 +246,8 @@ public partial class Products : ComponentBase
                 product.YouTubeUrl = youTubeUrl;
             }
 
-            db.ActivityLogs.Add(new ActivityLog { WorkspaceId = wid.Value, EntityType = "Product", ActionType = EditTarget is null ? "Created" : "Updated", Summary = $"Product {name} saved", CreatedUtc = DateTime.UtcNow });
+            var actor = (await AuthProvider.GetAuthenticationStateAsync()).User;
+            db.ActivityLogs.Add(new ActivityLog { WorkspaceId = wid.Value, ActorUserId = actor.FindFirstValue(ClaimTypes.NameIdentifier), ActorName = actor.Identity?.Name, EntityType = "Product", ActionType = EditTarget is null ? "Created" : "Updated", Summary = $"Product {name} saved", CreatedUtc = DateTime.UtcNow });
             await db.SaveChangesAsync();
 
             // ✅ Save image to:

@@ -57,6 +57,7 @@ namespace Dorderex.UI.Pages.Vendor.Pages
         [Inject] private NavigationManager Nav { get; set; } = default!;
         [Inject] private IDbContextFactory<AppDbContext> DbFactory { get; set; } = default!;
         [Inject] private CartService Cart { get; set; } = default!;
+        [Inject] private Microsoft.AspNetCore.Components.Authorization.AuthenticationStateProvider AuthStateProvider { get; set; } = default!;
         private bool IsNewProductLocation(Location x) {
   return x.Id == NewProductLocationId.Value;
 }
@@ -336,6 +337,7 @@ private async Task AddManualLine()
             {
                 Cart.SetWorkspace(_workspaceId);
 
+                Cart.Cashier = (await AuthStateProvider.GetAuthenticationStateAsync()).User;
                 var (ok, err, saleId) = await Cart.CompleteSaleAsync();
 
                 if (!ok || saleId == null)
