@@ -244,6 +244,7 @@ public partial class VendorProducts : ComponentBase
             var imported = 0;
             var skippedDuplicates = 0;
             var skippedInvalid = 0;
+            var nextItemNumber = 0;
 
             foreach (var row in validRows)
             {
@@ -278,7 +279,8 @@ public partial class VendorProducts : ComponentBase
                 string? lookupCode = null;
                 if (selectedLocation is not null)
                 {
-                    vendorItemNumber = await GetNextVendorItemNumberAsync(db, wid, vendorId, selectedLocation.Id);
+                    if (nextItemNumber == 0) nextItemNumber = int.Parse(await GetNextVendorItemNumberAsync(db, wid, vendorId, selectedLocation.Id));
+                    vendorItemNumber = (nextItemNumber++).ToString("D3");
                     lookupCode = VendorTagCode.Build(selectedLocation.LocationCode, vendorItemNumber);
                     if (!seenLookupCodes.Add(lookupCode))
                     {
