@@ -433,14 +433,20 @@ public partial class VendorLayout : LayoutComponentBase, IDisposable
         if (!IsPublicBrandedPortal || _vendorCtx == null)
             return;
 
-        await using var db = await DbFactory.CreateDbContextAsync(_cts.Token);
-        var email = await db.Workspaces.AsNoTracking()
-            .Where(x => x.Id == _vendorCtx.WorkspaceId)
-            .Select(x => x.PublicInquiryEmail)
-            .FirstOrDefaultAsync(_cts.Token);
+        try
+        {
+            await using var db = await DbFactory.CreateDbContextAsync(_cts.Token);
+            var email = await db.Workspaces.AsNoTracking()
+                .Where(x => x.Id == _vendorCtx.WorkspaceId)
+                .Select(x => x.PublicInquiryEmail)
+                .FirstOrDefaultAsync(_cts.Token);
 
-        if (!string.IsNullOrWhiteSpace(email))
-            SupportHref = $"mailto:{email}";
+            if (!string.IsNullOrWhiteSpace(email))
+                SupportHref = $"mailto:{email}";
+        }
+        catch
+        {
+        }
     }
 
     private async Task LoadPublicPortalContextAsync()
