@@ -95,7 +95,7 @@ namespace Dorderex.UI.Pages.Public.Vendor
             // total can therefore exceed the number of options offered.
             availableSpaceCount = locations.Count(x => !assignedSet.Contains(x.Id) && NormalizeStatus(x.LayoutStatus, x.IsActive) == BoothStatus.Available);
             hasAvailableSpaces = availableSpaceCount > 0;
-            wantsWaitlist = !hasAvailableSpaces;
+            wantsWaitlist = !hasAvailableSpaces || IsWaitlistRequested();
 
             pricingRows = BuildPricingRows(locations, assignedSet);
             availableSpaceOptions = BuildAvailableSpaceOptions(locations, assignedSet);
@@ -274,8 +274,8 @@ namespace Dorderex.UI.Pages.Public.Vendor
                 if (errorMessage is not null)
                     return;
 
-                // wantsWaitlist is set to !hasAvailableSpaces at load and never changed here, so a
-                // waitlist entry is made exactly when no space was available when the page loaded.
+                // wantsWaitlist is set at load (no space available, or ?waitlist=1 from the map) and
+                // never changed here, so a waitlist entry is made exactly in those two cases.
                 if (!hasAvailableSpaces || wantsWaitlist)
                 {
                     var waitlist = new VendorWaitlistRequest
