@@ -1,8 +1,5 @@
 // Stands in for Stripe billing (checkout, customer portal, Connect, session lookup, public shop checkout):
 // it answers unpaid, takes no payment, writes nothing and grants nothing.
-using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Http;
-using Microsoft.AspNetCore.Routing;
 
 namespace Dorderex.StandIns;
 

@@ -8,7 +8,6 @@ public sealed class LocalActivateResponse
     public bool Success { get; set; }
     public string? Message { get; set; }
     public Guid LicenseId { get; set; }
-    public string? Token { get; set; }
     public string? Product { get; set; }
     public bool UpdatesEnabled { get; set; }
     public DateTime? UpdatesUntilUtc { get; set; }

@@ -7,7 +7,6 @@ public sealed class LocalActivationRecord
 {
     public Guid LicenseId { get; set; }
     public string LicenseKey { get; set; } = "";
-    public string? Token { get; set; }
     public string? Product { get; set; }
     public bool UpdatesEnabled { get; set; }
     public DateTime? UpdatesUntilUtc { get; set; }

@@ -84,7 +84,6 @@ public sealed class LocalLicenseRuntime : ILocalLicenseRuntime
         {
             LicenseId = res.LicenseId,
             LicenseKey = licenseKey,
-            Token = res.Token,
             Product = res.Product,
             UpdatesEnabled = res.UpdatesEnabled,
             UpdatesUntilUtc = res.UpdatesUntilUtc,
