@@ -14,6 +14,5 @@ public class PublicEvent
     public DateTime? EndsUtc { get; set; }
     public bool IsPublic { get; set; }
     public bool IsActive { get; set; }
-    public DateTime CreatedUtc { get; set; }
     public DateTime? UpdatedUtc { get; set; }
 }
