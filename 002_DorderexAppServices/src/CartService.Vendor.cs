@@ -40,8 +40,7 @@ namespace Dorderex.App.Services
             var (vendor, location, itemNumber) = await FindVendorLocationAsync(db, workspaceId, vendorId, lookupCode);
             if (vendor is null || location is null) return (false, "Selected location is not valid for this vendor.");
 
-            var extra = await db.AppSettings.AsNoTracking().Where(x => x.WorkspaceId == workspaceId)
-                .OrderByDescending(x => x.UpdatedUtc).Select(x => x.NoUploadExtraCommissionPercent).FirstOrDefaultAsync();
+            var extra = (await GetOrCreateSettingsAsync(db, workspaceId, DefaultSettings, false)).NoUploadExtraCommissionPercent;
             var tag = itemNumber == "" ? location.LocationCode : VendorTagCode.Build(location.LocationCode, itemNumber);
             var desc = string.IsNullOrWhiteSpace(name) ? tag : name.Trim();
             try
