@@ -18,7 +18,6 @@
         } catch (e) { }
     }
     D.audio = {
-        beep: beep,
         success: function () { beep(1200, 90, 0.08); },
         error: function () { beep(220, 260, 0.1); },
         completeSale: function () { beep(880, 100, 0.08); setTimeout(function () { beep(1320, 160, 0.08); }, 120); }

@@ -1,4 +1,4 @@
-// POS page helpers: scan field focus (stPos), camera scanning with ZXing (stCameraScanner, stPosBarcode).
+// POS page helpers: scan field focus (stPos), camera scanning with ZXing (stCameraScanner).
 (function () {
     if (window.stPos) return;
     var kiosk = {}, reader = null;
@@ -72,17 +72,5 @@
             });
         },
         stop: stopCamera
-    };
-
-    window.stPosBarcode = {
-        start: function (videoId, inputId) {
-            return startCamera(videoId, function (text) {
-                var input = document.getElementById(inputId);
-                if (!input) return;
-                input.value = text;
-                input.dispatchEvent(new Event("input", { bubbles: true }));
-                input.dispatchEvent(new KeyboardEvent("keydown", { key: "Enter", code: "Enter", bubbles: true }));
-            }).then(function () { return true; }, function () { return false; });
-        }
     };
 })();

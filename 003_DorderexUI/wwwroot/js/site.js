@@ -19,21 +19,7 @@
         requestAnimationFrame(function () { try { el.select(); } catch (e) { } });
     };
 
-    var stream = null, video = null;
     window.dorderexLookupPhoto = {
-        start: function (videoId) {
-            window.dorderexLookupPhoto.stop();
-            var v = document.getElementById(videoId);
-            if (!v) return Promise.reject(new Error("Camera preview was not found."));
-            if (!navigator.mediaDevices || !navigator.mediaDevices.getUserMedia)
-                return Promise.reject(new Error("This browser does not support direct camera capture."));
-            return navigator.mediaDevices.getUserMedia({ audio: false, video: { facingMode: { ideal: "environment" }, width: { ideal: 640 }, height: { ideal: 480 } } })
-                .then(function (s) {
-                    stream = s; video = v;
-                    v.muted = true; v.playsInline = true; v.srcObject = s;
-                    return v.play();
-                });
-        },
         // Returns { name, contentType, size, base64 } of a JPEG frame, at most 640px on its long side.
         capture: function (videoId) {
             var v = document.getElementById(videoId);
@@ -46,9 +32,7 @@
             var base64 = c.toDataURL("image/jpeg", 0.68).split(",")[1] || "";
             return { name: "lookup-photo-" + Date.now() + ".jpg", contentType: "image/jpeg", size: Math.ceil(base64.length * 0.75), base64: base64 };
         },
-        stop: function () {
-            if (video) { try { video.pause(); video.srcObject = null; } catch (e) { } video = null; }
-            if (stream) { stream.getTracks().forEach(function (t) { t.stop(); }); stream = null; }
-        }
+        // Nothing here starts a camera, so there is nothing to release.
+        stop: function () { }
     };
 })();
