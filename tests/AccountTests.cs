@@ -18,7 +18,7 @@ public sealed class AccountTests(LocalAppFactory app) : IClassFixture<LocalAppFa
     HttpClient Client() => app.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
 
     /// <summary>Posts a form with the antiforgery token the page at <paramref name="page"/> issues; returns the redirect.</summary>
-    static async Task<string?> PostAsync(HttpClient c, string page, string action, params string[] kv)
+    internal static async Task<string?> PostAsync(HttpClient c, string page, string action, params string[] kv)
     {
         var token = Regex.Match(await c.GetStringAsync(page), "name=\"__RequestVerificationToken\"[^>]*value=\"([^\"]+)\"").Groups[1].Value;
         var form = new List<KeyValuePair<string, string>> { new("__RequestVerificationToken", token) };

@@ -1,15 +1,9 @@
-using System.Security.Claims;
-using System.Text.Encodings.Web;
 using Dorderex.App.Services;
-using Dorderex.Core.Services;
 using Dorderex.Data;
 using Dorderex.Data.Entities;
-using Microsoft.AspNetCore.Authentication;
-using Microsoft.AspNetCore.TestHost;
+using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging;
-using Microsoft.Extensions.Options;
 
 namespace Dorderex.Tests;
 
@@ -32,15 +26,18 @@ public sealed class PosTests : IDisposable
     }
 
     /// <summary>A workspace with 10% tax, a taxable 10.00 item "A1" and an untaxed 5.00 item "B2".</summary>
-    private async Task<(Guid Ws, string UserId)> SeedAsync()
+    private async Task<(Guid Ws, string Email)> SeedAsync()
     {
         var ws = new Workspace { Id = Guid.NewGuid(), Name = "Shop", IsSetupComplete = true, CreatedUtc = DateTime.UtcNow };
         var user = new ApplicationUser { UserName = $"{ws.Id:N}@test.local", Email = $"{ws.Id:N}@test.local", WorkspaceId = ws.Id };
-        Db.AddRange(ws, user, new AppSetting { WorkspaceId = ws.Id, TaxRatePercent = 10m, ReceiptHeader = "Shop", UpdatedUtc = DateTime.UtcNow },
+        Db.AddRange(ws, new AppSetting { WorkspaceId = ws.Id, TaxRatePercent = 10m, ReceiptHeader = "Shop", UpdatedUtc = DateTime.UtcNow },
             new Product { WorkspaceId = ws.Id, Name = "Lamp", Barcode = "A1", Price = 10m, Taxable = true, OnHand = 3, IsActive = true },
             new Product { WorkspaceId = ws.Id, Name = "Book", Barcode = "B2", Price = 5m, Taxable = false, OnHand = 3, IsActive = true });
         await Db.SaveChangesAsync();
-        return (ws.Id, user.Id);
+        var users = _scope.ServiceProvider.GetRequiredService<UserManager<ApplicationUser>>();
+        await users.CreateAsync(user, "password1");
+        await users.AddToRoleAsync(user, "Admin");
+        return (ws.Id, user.Email!);
     }
 
     private CartService Cart(Guid ws)
@@ -118,26 +115,14 @@ public sealed class PosTests : IDisposable
     [Fact]
     public async Task The_receipt_page_shows_the_sale()
     {
-        var (ws, userId) = await SeedAsync();
+        var (ws, email) = await SeedAsync();
         var id = await SellAsync(Cart(ws), "A1");
+        var client = _app.CreateClient(new() { AllowAutoRedirect = false });
+        await AccountTests.PostAsync(client, "/login", "/auth/login", "email", email, "password", "password1");
 
-        var html = await SignedIn(userId).GetStringAsync($"/receipt/{id}");
+        var html = await client.GetStringAsync($"/receipt/{id}");
 
         Assert.Contains($"{Today}-0001", html);
         Assert.Contains("Lamp", html);
-    }
-
-    /// <summary>A client signed in as the workspace's Admin.</summary>
-    private HttpClient SignedIn(string userId) => _app.WithWebHostBuilder(b => b.ConfigureTestServices(s =>
-    {
-        s.AddAuthentication(o => o.DefaultScheme = o.DefaultAuthenticateScheme = o.DefaultChallengeScheme = "Test")
-            .AddScheme<AuthenticationSchemeOptions, TestAuth>("Test", o => o.ClaimsIssuer = userId);
-    })).CreateClient(new() { AllowAutoRedirect = false });
-
-    private sealed class TestAuth(IOptionsMonitor<AuthenticationSchemeOptions> o, ILoggerFactory l, UrlEncoder e)
-        : AuthenticationHandler<AuthenticationSchemeOptions>(o, l, e)
-    {
-        protected override Task<AuthenticateResult> HandleAuthenticateAsync() => Task.FromResult(AuthenticateResult.Success(new AuthenticationTicket(
-            new ClaimsPrincipal(new ClaimsIdentity([new(ClaimTypes.NameIdentifier, Options.ClaimsIssuer!), new(ClaimTypes.Name, "admin"), new(ClaimTypes.Role, "Admin")], "Test")), "Test")));
     }
 }

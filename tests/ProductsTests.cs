@@ -1,17 +1,12 @@
 using System.IO.Compression;
 using System.Net;
-using System.Security.Claims;
 using System.Text;
 using System.Text.RegularExpressions;
 using Bunit;
 using Dorderex.App.Services;
-using Dorderex.Core.AppMode;
-using Dorderex.Core.Services;
 using Dorderex.Data;
 using Dorderex.Data.Entities;
 using Dorderex.UI.Pages.Owner.Pages;
-using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -52,32 +47,10 @@ public sealed class ProductsTests : IDisposable
         return user;
     }
 
-    private BunitContext Page(ApplicationUser user, string url = "/owner/products")
-    {
-        var ctx = new BunitContext();
-        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
-        var auth = ctx.AddAuthorization();
-        auth.SetAuthorized(user.UserName!);
-        auth.SetRoles("Admin");
-        auth.SetClaims(new Claim(ClaimTypes.NameIdentifier, user.Id));
-        var app = _scope.ServiceProvider;
-        ctx.Services.AddScoped(sp => new SetupStatusService(sp.GetRequiredService<AuthenticationStateProvider>(),
-            app.GetRequiredService<IDbContextFactory<AppDbContext>>(), app.GetRequiredService<IAppMode>(), app));
-        ctx.Services.AddFallbackServiceProvider(_scope.ServiceProvider);
-        ctx.Services.GetRequiredService<NavigationManager>().NavigateTo(url);
-        return ctx;
-    }
-
     private async Task<HttpClient> SignInAsync(ApplicationUser user)
     {
         var client = _app.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
-        var html = await client.GetStringAsync("/login");
-        var token = Regex.Match(html, "__RequestVerificationToken\"[^>]*value=\"([^\"]+)\"").Groups[1].Value;
-        var login = await client.PostAsync("/auth/login", new FormUrlEncodedContent(new Dictionary<string, string>
-        {
-            ["email"] = user.Email!, ["password"] = Password, ["__RequestVerificationToken"] = token
-        }));
-        Assert.Contains("starting.html", login.Headers.Location?.ToString());
+        Assert.Contains("starting.html", await AccountTests.PostAsync(client, "/login", "/auth/login", "email", user.Email!, "password", Password));
         return client;
     }
 
@@ -102,7 +75,7 @@ public sealed class ProductsTests : IDisposable
     public async Task Add_and_edit_a_product()
     {
         var user = await AdminAsync();
-        using var ctx = Page(user);
+        using var ctx = SlipTests.As(_scope.ServiceProvider, user, "Admin", "/owner/products", out _);
         var cut = ctx.Render<Products>();
         cut.WaitForAssertion(() => Assert.Contains("Page 1 of 1", cut.Markup));
 
@@ -132,7 +105,7 @@ public sealed class ProductsTests : IDisposable
             db.Products.Add(new Product { WorkspaceId = user.WorkspaceId, Name = "Old", Barcode = "111", Price = 1, IsActive = true });
             await db.SaveChangesAsync();
         }
-        using var ctx = Page(user, "/owner/products?tab=csv");
+        using var ctx = SlipTests.As(_scope.ServiceProvider, user, "Admin", "/owner/products?tab=csv", out _);
         var cut = ctx.Render<Products>();
 
         cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("Name,Barcode,Price\nGood,222,2.50\nBad,333,abc\n", "p.csv"));

@@ -1,11 +1,8 @@
-using System.Text.RegularExpressions;
 using Bunit;
 using Dorderex.Data;
 using Dorderex.Data.Entities;
 using Dorderex.UI.Pages.Owner.Reports;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Authorization;
-using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -26,12 +23,8 @@ public sealed class ReportsTests : IAsyncLifetime
     public async Task InitializeAsync()
     {
         _client = _app.CreateClient(new() { AllowAutoRedirect = false });
-        var token = Regex.Match(await _client.GetStringAsync("/setup"), "__RequestVerificationToken\"[^>]*value=\"([^\"]+)\"").Groups[1].Value;
-        await _client.PostAsync("/setup/finish", new FormUrlEncodedContent(new Dictionary<string, string>
-        {
-            ["__RequestVerificationToken"] = token, ["StoreName"] = "Corner Shop", ["Email"] = "admin@shop.test",
-            ["Username"] = "admin", ["Password"] = "password1", ["ConfirmPassword"] = "password1"
-        }));
+        await AccountTests.PostAsync(_client, "/setup", "/setup/finish", "StoreName", "Corner Shop", "Email", "admin@shop.test",
+            "Username", "admin", "Password", "password1", "ConfirmPassword", "password1");
         var sp = _app.Services.CreateScope().ServiceProvider;
         var db = sp.GetRequiredService<AppDbContext>();
         var admin = await db.Users.SingleAsync();
@@ -56,12 +49,7 @@ public sealed class ReportsTests : IAsyncLifetime
         db.AddRange(Sale(D1.AddHours(10), Lamp(1)), Sale(D1.AddHours(11), Lamp(2), Vase()), Sale(D2.AddHours(23.5), Vase()), Sale(D2.AddDays(1).AddHours(0.5), Lamp(5)));
         await db.SaveChangesAsync();
 
-        var principal = await sp.GetRequiredService<IUserClaimsPrincipalFactory<ApplicationUser>>().CreateAsync(admin);
-        var auth = sp.GetRequiredService<AuthenticationStateProvider>();
-        ((IHostEnvironmentAuthenticationStateProvider)auth).SetAuthenticationState(Task.FromResult(new AuthenticationState(principal)));
-        _ctx.Services.AddSingleton(auth);
-        _ctx.JSInterop.Mode = JSRuntimeMode.Loose;
-        _ctx.Services.AddFallbackServiceProvider(sp);
+        await SettingsTests.SignInAsync(_ctx, sp, admin);
     }
 
     public async Task DisposeAsync()

@@ -63,15 +63,14 @@ public sealed class SlipTests : IClassFixture<WebAppFactory>, IAsyncLifetime
     }
 
     /// <summary>A bunit context signed in as the user, at the url; services that read the user take the test's sign-in.</summary>
-    private BunitContext As(ApplicationUser user, string role, string url)
+    internal static BunitContext As(IServiceProvider app, ApplicationUser user, string role, string url, out BunitAuthorizationContext auth)
     {
         var ctx = new BunitContext();
         ctx.JSInterop.Mode = JSRuntimeMode.Loose;
-        _auth = ctx.AddAuthorization();
-        _auth.SetAuthorized(user.UserName!);
-        _auth.SetRoles(role);
-        _auth.SetClaims(new Claim(ClaimTypes.NameIdentifier, user.Id));
-        var app = _scope.ServiceProvider;
+        auth = ctx.AddAuthorization();
+        auth.SetAuthorized(user.UserName!);
+        auth.SetRoles(role);
+        auth.SetClaims(new Claim(ClaimTypes.NameIdentifier, user.Id));
         ctx.Services.AddScoped(sp => new SetupStatusService(sp.GetRequiredService<AuthenticationStateProvider>(),
             app.GetRequiredService<IDbContextFactory<AppDbContext>>(), app.GetRequiredService<IAppMode>(), app));
         ctx.Services.AddScoped(sp => new VendorPortalContextService(app.GetRequiredService<IDbContextFactory<AppDbContext>>(),
@@ -80,6 +79,8 @@ public sealed class SlipTests : IClassFixture<WebAppFactory>, IAsyncLifetime
         ctx.Services.GetRequiredService<NavigationManager>().NavigateTo(url);
         return ctx;
     }
+
+    private BunitContext As(ApplicationUser user, string role, string url) => As(_scope.ServiceProvider, user, role, url, out _auth);
 
     private static Task Click<T>(IRenderedComponent<T> cut, string text) where T : IComponent
         => cut.FindAll("button").First(b => b.TextContent.Trim() == text).ClickAsync(new());

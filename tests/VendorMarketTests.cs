@@ -11,7 +11,6 @@ using Dorderex.Data.Services;
 using Dorderex.UI.Pages.Owner.Reports;
 using Dorderex.UI.Pages.Owner.VendorManagement;
 using Dorderex.UI.Pages.Owner.VendorManagement.Payouts;
-using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.EntityFrameworkCore;

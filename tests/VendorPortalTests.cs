@@ -1,4 +1,3 @@
-using System.Net;
 using Dorderex.App.Services;
 using Dorderex.Core.Services;
 using Dorderex.Data;

@@ -1,6 +1,5 @@
 using System.Net;
 using System.Text;
-using System.Text.RegularExpressions;
 using Dorderex.Core.Services;
 using Dorderex.Data;
 using Microsoft.AspNetCore.Hosting;
@@ -19,21 +18,11 @@ public sealed class WebTests(WebAppFactory f) : IClassFixture<WebAppFactory>
 
     private T Get<T>() where T : notnull => f.Services.CreateScope().ServiceProvider.GetRequiredService<T>();
 
-    private static async Task<string?> PostFormAsync(HttpClient c, string page, string action, Dictionary<string, string> form)
-    {
-        var html = await c.GetStringAsync(page);
-        form["__RequestVerificationToken"] = Regex.Match(html, "name=\"__RequestVerificationToken\" value=\"([^\"]+)\"").Groups[1].Value;
-        return (await c.PostAsync(action, new FormUrlEncodedContent(form))).Headers.Location?.OriginalString;
-    }
-
     /// <summary>Signs up through /auth/signup and opens the confirmation link the mail carries.</summary>
     private async Task<(ApplicationUser User, string? Next)> SignupAsync(HttpClient c, string email, string plan)
     {
-        await PostFormAsync(c, "/signup", "/auth/signup", new()
-        {
-            ["workspaceName"] = "Market " + plan, ["email"] = email, ["password"] = Password, ["confirmPassword"] = Password,
-            ["plan"] = plan, ["formStartedUtcTicks"] = DateTime.UtcNow.AddMinutes(-1).Ticks.ToString()
-        });
+        await AccountTests.PostAsync(c, "/signup", "/auth/signup", "workspaceName", "Market " + plan, "email", email, "password", Password,
+            "confirmPassword", Password, "plan", plan, "formStartedUtcTicks", DateTime.UtcNow.AddMinutes(-1).Ticks.ToString());
         var users = Get<UserManager<ApplicationUser>>();
         var user = (await users.FindByEmailAsync(email))!;
         var token = WebEncoders.Base64UrlEncode(Encoding.UTF8.GetBytes(await users.GenerateEmailConfirmationTokenAsync(user)));
@@ -42,7 +31,7 @@ public sealed class WebTests(WebAppFactory f) : IClassFixture<WebAppFactory>
     }
 
     private static Task<string?> LoginAsync(HttpClient c, string email)
-        => PostFormAsync(c, "/login", "/auth/login", new() { ["email"] = email, ["password"] = Password });
+        => AccountTests.PostAsync(c, "/login", "/auth/login", "email", email, "password", Password);
 
     [Fact]
     public async Task Signup_starts_the_trial_and_login_reaches_the_dashboard()
