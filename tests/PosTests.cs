@@ -1,6 +1,8 @@
+using Bunit;
 using Dorderex.App.Services;
 using Dorderex.Data;
 using Dorderex.Data.Entities;
+using Dorderex.UI.Pages.Owner.Pages;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -96,6 +98,30 @@ public sealed class PosTests : IDisposable
         cart.SetDiscountPercent((await Db.DiscountPromotions.SingleAsync(d => d.WorkspaceId == ws)).Value);
 
         Assert.Equal(new Dorderex.Core.POS.CartTotals(5m, 0.5m, 5.5m), await cart.ComputeTotalsAsync());
+    }
+
+    [Fact]
+    public async Task An_untaxed_item_added_to_inventory_on_the_pos_page_and_a_fixed_saved_discount_ring_up_to_the_cent()
+    {
+        var (ws, email) = await SeedAsync();
+        Db.DiscountPromotions.Add(new DiscountPromotion { WorkspaceId = ws, Name = "Five Off", DiscountType = "fixed", Value = 5m, IsActive = true });
+        await Db.SaveChangesAsync();
+        var user = await Db.Users.SingleAsync(u => u.Email == email);
+        await using var ctx = SlipTests.As(_scope.ServiceProvider, user, "Admin", "/owner/pos", out _);
+        var pos = ctx.Render<Pos>();
+        pos.WaitForAssertion(() => Assert.False(pos.Find("#barcodeInput").HasAttribute("disabled")));
+        pos.Find("#barcodeInput").Input("NEW1");
+        await pos.Find("#barcodeInput").KeyDownAsync(Key.Enter);
+        await pos.WaitForElement(".pos-not-found-primary").ClickAsync(new());
+        pos.Find("input[placeholder='0.00']").Change("1494.50");
+        pos.Find("input[placeholder='e.g., Misc Item']").Change("Desk");
+        pos.FindAll("select").Single(s => s.InnerHtml.Contains("No (no tax)")).Change("false");
+        await pos.FindAll("button").First(b => b.TextContent.Contains("Save & Add")).ClickAsync(new());
+        pos.WaitForAssertion(() => Assert.Equal("Desk", pos.Find(".pos-line-name").TextContent), TimeSpan.FromSeconds(5));
+        await pos.Find(".pos-inline-action").ClickAsync(new());
+        await pos.FindAll("button").First(b => b.TextContent.Contains("Five Off")).ClickAsync(new());
+
+        Assert.Contains($"Subtotal{1489.50m:C}Tax{0m:C}", pos.Find(".pos-totals-grid").TextContent.Replace(" ", "").Replace("\n", ""));
     }
 
     [Fact]

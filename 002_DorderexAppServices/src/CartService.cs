@@ -56,9 +56,9 @@ namespace Dorderex.App.Services
         {
             if (percent < 0) percent = 0;
             if (percent > 100) percent = 100;
-            // The percent is clamped to 0–100 and then rounded to 2 places. For example, 12.345
-            // becomes 12.35.
-            DiscountPercent = decimal.Round(percent, 2, MidpointRounding.AwayFromZero);
+            // The percent is clamped to 0–100 and then rounded to 4 places, so a fixed-amount
+            // discount turned into a percent still takes its amount off to the cent.
+            DiscountPercent = decimal.Round(percent, 4, MidpointRounding.AwayFromZero);
         }
 
         public void ClearDiscount() => DiscountPercent = 0m;
