@@ -89,6 +89,9 @@ public sealed class ProductsTests : IDisposable
         cut.Find("#editPrice").Change("5.50");
         Click(cut, "Save");
         cut.WaitForAssertion(() => Assert.Contains("5.50", cut.Find("tbody").TextContent));
+        Click(cut, "Inventory");
+        cut.FindAll("select").Single(s => s.InnerHtml.Contains("Any stock")).Change("good");
+        Assert.Contains("Widget", cut.Find("tbody").TextContent);
 
         await using var db = NewDb();
         var p = await db.Products.SingleAsync(x => x.WorkspaceId == user.WorkspaceId);

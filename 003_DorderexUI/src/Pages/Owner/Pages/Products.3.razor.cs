@@ -82,7 +82,7 @@ public partial class Products
             {
                 "low" => q.Where(p => p.OnHand > 0 && p.OnHand <= p.ReorderLevel),
                 "out" => q.Where(p => p.OnHand <= 0),
-                "good" => q.Where(p => p.OnHand > p.ReorderLevel),
+                "good" => q.Where(p => p.OnHand > (p.ReorderLevel ?? 0)),
                 _ => q
             };
         }
