@@ -8,6 +8,7 @@ using Dorderex.Data;
 using Dorderex.Data.Entities;
 using Dorderex.UI.Pages.Owner.Pages;
 using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.EntityFrameworkCore;
@@ -97,6 +98,24 @@ public sealed class ProductsTests : IDisposable
         var p = await db.Products.SingleAsync(x => x.WorkspaceId == user.WorkspaceId);
         Assert.Equal((5.50m, 7), (p.Price, p.OnHand));
         Assert.StartsWith("SLX-", p.Barcode);
+    }
+
+    [Fact]
+    public async Task Lookup_quick_add_shows_its_message_and_enter_in_price_saves_the_typed_price()
+    {
+        var user = await AdminAsync();
+        using var ctx = SlipTests.As(_scope.ServiceProvider, user, "Admin", "/owner/lookup", out _);
+        var cut = ctx.Render<ProductsLookup>();
+
+        cut.Find("input[placeholder='e.g., Blue Vase']").Change("Bowl");
+        cut.FindAll("button").First(b => b.TextContent.Trim() == "Add Product").Click();
+        cut.WaitForAssertion(() => Assert.Contains("Product added. Barcode: SLX-", cut.Find(".lk-message").TextContent));
+        cut.Find("input[step='0.01']").Input("7.25");
+        cut.Find("input[step='0.01']").KeyDown(new KeyboardEventArgs { Key = "Enter" });
+        cut.WaitForAssertion(() => Assert.Contains("Product updated.", cut.Find(".lk-message").TextContent));
+
+        await using var db = NewDb();
+        Assert.Equal(7.25m, (await db.Products.SingleAsync(x => x.WorkspaceId == user.WorkspaceId)).Price);
     }
 
     [Fact]

@@ -317,7 +317,7 @@ public class ProductsLookup : ComponentBase, IDisposable
             // Number inputs are formatted and parsed with the invariant culture because browsers
             // send "." as the decimal point whatever the server's culture is.
             builder.AddAttribute(93, "value", BindConverter.FormatValue(EditModel.Price, CultureInfo.InvariantCulture));
-            builder.AddAttribute(94, "onchange", EventCallback.Factory.CreateBinder(this, value => EditModel!.Price = value, EditModel.Price, CultureInfo.InvariantCulture));
+            builder.AddAttribute(94, "oninput", EventCallback.Factory.CreateBinder(this, value => EditModel!.Price = value, EditModel.Price, CultureInfo.InvariantCulture));
             builder.SetUpdatesAttributeName("value");
             builder.AddElementReferenceCapture(95, element => PriceInput = element);
             builder.CloseElement();
@@ -1491,12 +1491,11 @@ public class ProductsLookup : ComponentBase, IDisposable
             Search = !string.IsNullOrWhiteSpace(barcode) ? barcode : name;
 
             ResetQuickAdd();
-            // The barcode in the message is the one stored, which may have been generated.
-            SetSuccess("Product added. Barcode: " + barcode);
 
-            // This lookup also clears the "Product added" message at its start, so the message
-            // only stays if the lookup sets none.
+            // The lookup clears Message on entry, so the message is set after it returns. The
+            // barcode in the message is the one stored, which may have been generated.
             await LookupAsync();
+            SetSuccess("Product added. Barcode: " + barcode);
         }
         finally
         {
