@@ -108,6 +108,7 @@ public sealed class ProductsTests : IDisposable
         var cut = ctx.Render<ProductsLookup>();
 
         cut.Find("input[placeholder='e.g., Blue Vase']").Change("Bowl");
+        cut.FindAll("select").First(x => x.QuerySelector("option[value=false]") != null).Change("false");
         cut.FindAll("button").First(b => b.TextContent.Trim() == "Add Product").Click();
         cut.WaitForAssertion(() => Assert.Contains("Product added. Barcode: SLX-", cut.Find(".lk-message").TextContent));
         cut.Find("input[step='0.01']").Input("7.25");
@@ -115,7 +116,8 @@ public sealed class ProductsTests : IDisposable
         cut.WaitForAssertion(() => Assert.Contains("Product updated.", cut.Find(".lk-message").TextContent));
 
         await using var db = NewDb();
-        Assert.Equal(7.25m, (await db.Products.SingleAsync(x => x.WorkspaceId == user.WorkspaceId)).Price);
+        var bowl = await db.Products.SingleAsync(x => x.WorkspaceId == user.WorkspaceId);
+        Assert.Equal((7.25m, false), (bowl.Price, bowl.Taxable));
     }
 
     [Fact]

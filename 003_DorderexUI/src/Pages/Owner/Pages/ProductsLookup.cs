@@ -418,8 +418,8 @@ public class ProductsLookup : ComponentBase, IDisposable
             builder.AddMarkupContent(145, "<div class=\"lk-label\">Taxable</div>");
             builder.OpenElement(146, "select");
             builder.AddAttribute(147, "class", "form-select st-input");
-            builder.AddAttribute(148, "value", BindConverter.FormatValue(EditModel.Taxable));
-            builder.AddAttribute(149, "onchange", EventCallback.Factory.CreateBinder(this, value => EditModel!.Taxable = value, EditModel.Taxable));
+            builder.AddAttribute(148, "value", EditModel.Taxable ? "true" : "false");
+            builder.AddAttribute(149, "onchange", EventCallback.Factory.CreateBinder(this, value => EditModel!.Taxable = value == "true", EditModel.Taxable ? "true" : "false"));
             builder.SetUpdatesAttributeName("value");
             builder.OpenElement(150, "option");
             builder.AddAttribute(151, "value", "true");
@@ -697,8 +697,8 @@ public class ProductsLookup : ComponentBase, IDisposable
         builder.AddMarkupContent(298, "<div class=\"lk-label\">Taxable</div>");
         builder.OpenElement(299, "select");
         builder.AddAttribute(300, "class", "form-select st-input");
-        builder.AddAttribute(301, "value", BindConverter.FormatValue(NewTaxable));
-        builder.AddAttribute(302, "onchange", EventCallback.Factory.CreateBinder(this, value => NewTaxable = value, NewTaxable));
+        builder.AddAttribute(301, "value", NewTaxable ? "true" : "false");
+        builder.AddAttribute(302, "onchange", EventCallback.Factory.CreateBinder(this, value => NewTaxable = value == "true", NewTaxable ? "true" : "false"));
         builder.SetUpdatesAttributeName("value");
         builder.OpenElement(303, "option");
         builder.AddAttribute(304, "value", "true");
