@@ -499,11 +499,11 @@ public partial class VendorPayouts : ComponentBase
             db.VendorPayoutAdjustments.Add(entity);
             await db.SaveChangesAsync();
 
-            SaveSucceeded = true;
-            SaveMessage = "Adjustment added.";
-
             ResetAdjustmentForm();
             await LoadAsync();
+
+            SaveSucceeded = true;
+            SaveMessage = "Adjustment added.";
         }
         catch (Exception ex)
         {
@@ -545,10 +545,10 @@ public partial class VendorPayouts : ComponentBase
             // of the totals but stay in the table.
             await db.SaveChangesAsync();
 
+            await LoadAsync();
+
             SaveSucceeded = true;
             SaveMessage = "Adjustment removed.";
-
-            await LoadAsync();
         }
         catch (Exception ex)
         {
