@@ -132,6 +132,7 @@ public sealed class VendorMarketTests : IClassFixture<WebAppFactory>, IAsyncLife
         // Booth rent is the form's default: a Rent deduction; then a credit back to the vendor.
         await cut.Find("form input[type=number]").ChangeAsync(new() { Value = "25" });
         await cut.Find("form").SubmitAsync();
+        Assert.Contains("Adjustment added.", cut.Markup);
         await cut.FindAll("form select")[0].ChangeAsync(new() { Value = "Credit" });
         await cut.FindAll("form select")[1].ChangeAsync(new() { Value = "credit" });
         await cut.Find("form input[type=number]").ChangeAsync(new() { Value = "5" });
@@ -143,6 +144,17 @@ public sealed class VendorMarketTests : IClassFixture<WebAppFactory>, IAsyncLife
         Assert.Equal((100m, 10m, 25m, 5m, 70m), (s.GrossSales, s.CommissionTotal, s.DeductionTotal, s.CreditTotal, s.NetPayout));
         Assert.EndsWith($"/owner/vendors/payouts/{s.Id}", _ctx.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().Uri);
         Assert.Contains(70m.ToString("C"), _ctx.Render<VendorPayoutStatementDetail>(p => p.Add(x => x.Id, s.Id)).Markup);
+    }
+
+    [Fact]
+    public async Task Inquiries_list_only_the_workspace_s_own()
+    {
+        foreach (var (ws, name) in new[] { (_ws, "Ivy"), (Guid.NewGuid(), "Otto") })
+            await Add(new PublicBoothInquiry { WorkspaceId = ws, Name = name, Email = "i@x.test", Status = "New", CreatedUtc = DateTime.UtcNow });
+        var cut = _ctx.Render<VendorInquiries>();
+
+        Assert.Contains("Ivy", cut.Markup);
+        Assert.DoesNotContain("Otto", cut.Markup);
     }
 
     [Fact]

@@ -1,5 +1,7 @@
 using Microsoft.AspNetCore.Authorization;
+using System.Security.Claims;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.EntityFrameworkCore;
@@ -24,6 +26,7 @@ namespace Dorderex.UI.Pages.Owner.VendorManagement
     {
         [Inject] private NavigationManager Nav { get; set; } = default!;
         [Inject] private IAppMode AppMode { get; set; } = default!;
+        [Inject] private AuthenticationStateProvider AuthStateProvider { get; set; } = default!;
         /// <summary>
         /// A factory is used so that each load and each update gets its own short-lived context.
         /// Separate contexts keep overlapping button clicks from sharing one tracked context.
@@ -936,9 +939,13 @@ namespace Dorderex.UI.Pages.Owner.VendorManagement
             {
                 await using var db = await DbFactory.CreateDbContextAsync();
 
-                // The whole table is read in one query, newest first. Search and status filtering
-                // then run in memory on every render.
+                var uid = (await AuthStateProvider.GetAuthenticationStateAsync()).User.FindFirstValue(ClaimTypes.NameIdentifier);
+                var workspaceId = await db.Users.Where(x => x.Id == uid).Select(x => x.WorkspaceId).FirstOrDefaultAsync();
+
+                // The workspace's inquiries are read in one query, newest first. Search and status
+                // filtering then run in memory on every render.
                 Items = await db.PublicBoothInquiries
+                    .Where(x => x.WorkspaceId == workspaceId)
                     .OrderByDescending(x => x.CreatedUtc)
                     .ToListAsync();
             }
