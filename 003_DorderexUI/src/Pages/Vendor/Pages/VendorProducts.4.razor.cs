@@ -86,6 +86,7 @@ namespace Dorderex.UI.Pages.Vendor.Pages
                     {
                         WorkspaceId = wid,
                         VendorId = vendorId,
+                        Taxable = true,
                         CreatedUtc = DateTime.UtcNow
                     };
 
