@@ -1,8 +1,11 @@
+using AngleSharp.Dom;
+using Bunit;
 using Dorderex.App.Services;
 using Dorderex.Core.Services;
 using Dorderex.Data;
 using Dorderex.Data.Entities;
 using Dorderex.Data.Services;
+using Dorderex.UI.Pages.Vendor.Pages;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -87,6 +90,37 @@ public sealed class VendorPortalTests : IDisposable
         Assert.DoesNotContain("Bob Vase", products);
         Assert.Contains("Ann Mug sold", sales);
         Assert.DoesNotContain("Bob Vase sold", sales);
+    }
+
+    [Fact]
+    public async Task A_product_added_in_the_vendor_editor_is_taxable()
+    {
+        var (ws, ann, _) = await SeedAsync();
+        await AcceptInviteAsync(ann);
+        var user = await Get<UserManager<ApplicationUser>>().FindByEmailAsync(ann.Email!);
+        await using var ctx = SlipTests.As(_app.Services.CreateScope().ServiceProvider, user!, "Vendor", "/vendor/products", out _);
+        var cut = ctx.Render<VendorProducts>();
+        cut.WaitForAssertion(() => Assert.Contains("Ann Mug", cut.Markup));
+        await cut.FindAll("button").First(b => b.TextContent.Trim() == "Add Product").ClickAsync(new());
+        IElement Field(string label) => cut.FindAll("div.st-label").First(d => d.TextContent.StartsWith(label)).NextElementSibling!;
+        Field("Product name").Change("Cup");
+        Field("Price").Change("4");
+        await using var db = Db();
+        Field("Location").Change((await db.Locations.SingleAsync(l => l.WorkspaceId == ws && l.LocationCode == "A1")).Id.ToString());
+        await cut.FindAll("button").First(b => b.TextContent.Trim() == "Save Product").ClickAsync(new());
+
+        Assert.True((await db.Products.SingleAsync(p => p.WorkspaceId == ws && p.Name == "Cup")).Taxable);
+    }
+
+    [Fact]
+    public async Task The_dashboard_does_not_count_an_ended_location_assignment()
+    {
+        var (_, ann, _) = await SeedAsync();
+        await using (var db = Db())
+            await db.VendorLocationAssignments.Where(a => a.VendorId == ann.Id).ExecuteUpdateAsync(s => s.SetProperty(a => a.EndUtc, DateTime.UtcNow.AddHours(-1)));
+        var (client, _, _) = await AcceptInviteAsync(ann);
+
+        Assert.Contains("No assigned location yet.", await client.GetStringAsync("/vendor"));
     }
 
     [Fact]
