@@ -113,6 +113,22 @@ public sealed class VendorPortalTests : IDisposable
     }
 
     [Fact]
+    public async Task Vendor_lookup_quick_add_saves_an_untaxed_product()
+    {
+        var (ws, ann, _) = await SeedAsync();
+        await AcceptInviteAsync(ann);
+        var user = await Get<UserManager<ApplicationUser>>().FindByEmailAsync(ann.Email!);
+        await using var ctx = SlipTests.As(_app.Services.CreateScope().ServiceProvider, user!, "Vendor", "/vendor/lookup", out _);
+        var cut = ctx.Render<VendorLookup>();
+        cut.WaitForAssertion(() => cut.Find("input[placeholder='e.g., Blue Vase']").Change("Tray"));
+        cut.FindAll("select").First(x => x.QuerySelector("option[value=false]") != null).Change("false");
+        await cut.FindAll("button").First(b => b.TextContent.Trim() == "Add Product").ClickAsync(new());
+
+        await using var db = Db();
+        Assert.False((await db.Products.SingleAsync(p => p.WorkspaceId == ws && p.Name == "Tray")).Taxable);
+    }
+
+    [Fact]
     public async Task The_dashboard_does_not_count_an_ended_location_assignment()
     {
         var (_, ann, _) = await SeedAsync();
