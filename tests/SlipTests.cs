@@ -7,6 +7,7 @@ using Dorderex.Core.AppMode;
 using Dorderex.Core.Services;
 using Dorderex.Data;
 using Dorderex.Data.Entities;
+using Dorderex.UI.Components.Shared;
 using Dorderex.UI.Layout.Vendor;
 using Dorderex.UI.Pages.Owner.Pages;
 using Dorderex.UI.Pages.Public.Vendor;
@@ -168,7 +169,7 @@ public sealed class SlipTests : IClassFixture<WebAppFactory>, IAsyncLifetime
     }
 
     [Fact]
-    public async Task The_maps_waitlist_link_makes_a_waitlist_request_while_a_booth_is_free()
+    public async Task The_maps_waitlist_link_makes_a_waitlist_request_while_a_booth_is_free_and_a_booth_request_is_confirmed()
     {
         await using (var db = Db())
         {
@@ -197,5 +198,14 @@ public sealed class SlipTests : IClassFixture<WebAppFactory>, IAsyncLifetime
         await using var check = Db();
         Assert.Equal("Bo Crafts", (await check.VendorWaitlistRequests.SingleAsync(x => x.WorkspaceId == _ws)).BusinessName);
         Assert.False(await check.VendorApplications.AnyAsync(x => x.WorkspaceId == _ws));
+
+        ctx.Services.GetRequiredService<NavigationManager>().NavigateTo("/map");
+        var map = ctx.Render<PublicMap>();
+        map.WaitForAssertion(() => map.FindComponent<LocationMapBoard>());
+        await map.InvokeAsync(() => map.FindComponent<LocationMapBoard>().Instance.SelectedLocationIdChanged.InvokeAsync(check.Locations.Single(l => l.WorkspaceId == _ws).Id));
+        map.FindAll("input.public-map-form-input:not([disabled])")[0].Change("Bo Lee");
+        map.FindAll("input.public-map-form-input:not([disabled])")[1].Change("bo@bocrafts.com");
+        await map.Find("form").SubmitAsync();
+        map.WaitForAssertion(() => Assert.Contains("Your inquiry for booth", map.Markup));
     }
 }

@@ -273,7 +273,6 @@ public partial class PublicMap : ComponentBase
         if (!string.IsNullOrWhiteSpace(_form.Website))
         {
             _formSuccess = "Thanks. Your inquiry has been received.";
-            _showInquiryModal = false;
             // A new form is created so the trap value does not carry over to the next booth.
             _form = new InquiryForm();
             return;
@@ -305,7 +304,6 @@ public partial class PublicMap : ComponentBase
 
             _formSuccess = $"Thanks. Your inquiry for booth {_selectedLocation.DisplayLabel} was sent.";
             _form = new InquiryForm();
-            _showInquiryModal = false;
         }
         catch (Exception ex)
         {
