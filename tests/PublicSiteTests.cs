@@ -82,6 +82,18 @@ public sealed class PublicSiteTests(WebAppFactory f) : IClassFixture<WebAppFacto
         Assert.Contains("Mug", await c.GetStringAsync($"/vendors/{mug.VendorId}"));
     }
 
+    /// <summary>Fills and sends the /apply form for Bo Crafts.</summary>
+    internal static async Task SubmitApplicationAsync(IRenderedComponent<PublicVendorApply> apply)
+    {
+        string[] values = ["Bo Lee", "Bo Crafts", "bo@bocrafts.com", "555-0100"];
+        for (var i = 0; i < values.Length; i++)
+            apply.FindAll("input.pm-input:not(#vendor-application-company-url)")[i].Change(values[i]);
+        apply.Find("textarea").Change("Hand-made candles");
+        apply.FindAll("select")[0].Change("Crafts / Handmade");
+        apply.FindAll("select")[1].Change("Small booth");
+        await apply.Find("form").SubmitAsync();
+    }
+
     [Fact]
     public async Task Newsletter_signup_vendor_application_and_contact_message_are_stored()
     {
@@ -96,13 +108,7 @@ public sealed class PublicSiteTests(WebAppFactory f) : IClassFixture<WebAppFacto
         await news.Find("form").SubmitAsync();
         Assert.Contains("signed up", news.Markup);
 
-        string[] values = ["Bo Lee", "Bo Crafts", "bo@bocrafts.com", "555-0100"];
-        for (var i = 0; i < values.Length; i++)
-            apply.FindAll("input.pm-input:not(#vendor-application-company-url)")[i].Change(values[i]);
-        apply.Find("textarea").Change("Hand-made candles");
-        apply.FindAll("select")[0].Change("Crafts / Handmade");
-        apply.FindAll("select")[1].Change("Small booth");
-        await apply.Find("form").SubmitAsync();
+        await SubmitApplicationAsync(apply);
         string[] message = ["Ann", "ann@mail.com", "", "Hours", "Open Sunday?"];
         for (var i = 0; i < message.Length; i++)
             contact.FindAll("input, textarea")[i].Change(message[i]);

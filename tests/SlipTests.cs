@@ -187,13 +187,7 @@ public sealed class SlipTests : IClassFixture<WebAppFactory>, IAsyncLifetime
         var apply = ctx.Render<PublicVendorApply>();
         await Task.Delay(6100);
 
-        string[] values = ["Bo Lee", "Bo Crafts", "bo@bocrafts.com", "555-0100"];
-        for (var i = 0; i < values.Length; i++)
-            apply.FindAll("input.pm-input:not(#vendor-application-company-url)")[i].Change(values[i]);
-        apply.Find("textarea").Change("Hand-made candles");
-        apply.FindAll("select")[0].Change("Crafts / Handmade");
-        apply.FindAll("select")[1].Change("Small booth");
-        await apply.Find("form").SubmitAsync();
+        await PublicSiteTests.SubmitApplicationAsync(apply);
 
         await using var check = Db();
         Assert.Equal("Bo Crafts", (await check.VendorWaitlistRequests.SingleAsync(x => x.WorkspaceId == _ws)).BusinessName);

@@ -92,13 +92,19 @@ public sealed class VendorPortalTests : IDisposable
         Assert.DoesNotContain("Bob Vase sold", sales);
     }
 
+    /// <summary>A bunit context at the url, signed in as the vendor's login from its accepted invite.</summary>
+    private async Task<BunitContext> SignedInAsync(Vendor v, string url)
+    {
+        await AcceptInviteAsync(v);
+        var user = await Get<UserManager<ApplicationUser>>().FindByEmailAsync(v.Email!);
+        return SlipTests.As(_app.Services.CreateScope().ServiceProvider, user!, "Vendor", url, out _);
+    }
+
     [Fact]
     public async Task A_product_added_in_the_vendor_editor_is_taxable()
     {
         var (ws, ann, _) = await SeedAsync();
-        await AcceptInviteAsync(ann);
-        var user = await Get<UserManager<ApplicationUser>>().FindByEmailAsync(ann.Email!);
-        await using var ctx = SlipTests.As(_app.Services.CreateScope().ServiceProvider, user!, "Vendor", "/vendor/products", out _);
+        await using var ctx = await SignedInAsync(ann, "/vendor/products");
         var cut = ctx.Render<VendorProducts>();
         cut.WaitForAssertion(() => Assert.Contains("Ann Mug", cut.Markup));
         await cut.FindAll("button").First(b => b.TextContent.Trim() == "Add Product").ClickAsync(new());
@@ -116,9 +122,7 @@ public sealed class VendorPortalTests : IDisposable
     public async Task Vendor_lookup_quick_add_saves_an_untaxed_product()
     {
         var (ws, ann, _) = await SeedAsync();
-        await AcceptInviteAsync(ann);
-        var user = await Get<UserManager<ApplicationUser>>().FindByEmailAsync(ann.Email!);
-        await using var ctx = SlipTests.As(_app.Services.CreateScope().ServiceProvider, user!, "Vendor", "/vendor/lookup", out _);
+        await using var ctx = await SignedInAsync(ann, "/vendor/lookup");
         var cut = ctx.Render<VendorLookup>();
         cut.WaitForAssertion(() => cut.Find("input[placeholder='e.g., Blue Vase']").Change("Tray"));
         cut.FindAll("select").First(x => x.QuerySelector("option[value=false]") != null).Change("false");
