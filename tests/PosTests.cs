@@ -120,6 +120,8 @@ public sealed class PosTests : IDisposable
         pos.WaitForAssertion(() => Assert.Equal("Desk", pos.Find(".pos-line-name").TextContent), TimeSpan.FromSeconds(5));
         await pos.Find(".pos-inline-action").ClickAsync(new());
         await pos.FindAll("button").First(b => b.TextContent.Contains("Five Off")).ClickAsync(new());
+        // Saving the window's echo of the saved discount takes off the same $5.00.
+        await pos.FindAll("button").First(b => b.TextContent.Contains("Save Discount")).ClickAsync(new());
 
         Assert.Contains($"Subtotal{1489.50m:C}Tax{0m:C}", pos.Find(".pos-totals-grid").TextContent.Replace(" ", "").Replace("\n", ""));
     }

@@ -143,6 +143,54 @@ public sealed class VendorPortalTests : IDisposable
         Assert.Contains("No assigned location yet.", await client.GetStringAsync("/vendor"));
     }
 
+    /// <summary>Gives Ann a second booth, A2, whose assignment ended an hour ago.</summary>
+    private async Task<Location> EndedBoothAsync(Guid ws, Vendor ann)
+    {
+        await using var db = Db();
+        var a2 = new Location { WorkspaceId = ws, LocationCode = "A2", IsActive = true, ShowOnMap = true };
+        db.Add(new VendorLocationAssignment { WorkspaceId = ws, VendorId = ann.Id, Location = a2, StartUtc = DateTime.UtcNow.AddDays(-9), EndUtc = DateTime.UtcNow.AddHours(-1) });
+        await db.SaveChangesAsync();
+        return a2;
+    }
+
+    [Fact]
+    public async Task A_booth_whose_assignment_ended_is_requestable_on_the_vendor_locations_page_and_the_request_is_confirmed()
+    {
+        var (ws, ann, _) = await SeedAsync();
+        var a2 = await EndedBoothAsync(ws, ann);
+        await using var ctx = await SignedInAsync(ann, "/vendor/locations");
+        var cut = ctx.Render<VendorLocations>();
+        cut.WaitForAssertion(() => Assert.Contains("1 assigned", cut.Markup));
+        Assert.Contains("1 available", cut.Markup);
+
+        await cut.InvokeAsync(() => cut.FindComponent<Dorderex.UI.Components.Shared.LocationMapBoard>().Instance.SelectedLocationIdChanged.InvokeAsync(a2.Id));
+        cut.FindAll("input.vp-request-input:not([disabled])")[0].Change("Ann Lee");
+        cut.FindAll("input.vp-request-input:not([disabled])")[1].Change("ann@vendors.test");
+        await cut.Find("form").SubmitAsync();
+
+        cut.WaitForAssertion(() => Assert.Contains("Your inquiry for space A2 was sent to the owner.", cut.Markup));
+    }
+
+    [Fact]
+    public async Task Vendor_pos_offers_no_ended_booth_and_a_refused_add_to_inventory_says_why()
+    {
+        var (ws, ann, _) = await SeedAsync();
+        await EndedBoothAsync(ws, ann);
+        await Get<IBillingGate>().ApplyPlanSelectionAsync(ws, "marketplace");
+        await using var ctx = await SignedInAsync(ann, "/vendor/pos");
+        var pos = ctx.Render<VendorPos>();
+        pos.WaitForAssertion(() => Assert.False(pos.Find("#barcodeInput").HasAttribute("disabled")));
+        pos.Find("#barcodeInput").Input("NEW1");
+        await pos.Find("#barcodeInput").KeyDownAsync(new Microsoft.AspNetCore.Components.Web.KeyboardEventArgs { Key = "Enter" });
+        await pos.WaitForElement("button:contains('Add to Inventory')").ClickAsync(new());
+        Assert.Equal(["", "A1"], pos.FindAll("select").First(s => s.InnerHtml.Contains("Select location")).QuerySelectorAll("option").Select(o => o.TextContent.Trim() == "Select location" ? "" : o.TextContent.Trim()));
+
+        pos.Find("input[placeholder='e.g., 017']").Change("17");
+        await pos.FindAll("button").First(b => b.TextContent.Contains("Save & Add")).ClickAsync(new());
+
+        Assert.Contains("Vendor item number must be 3 digits.", pos.Find("[aria-label='Add Product']").TextContent);
+    }
+
     [Fact]
     public async Task Vendor_pos_stays_locked_on_the_trial_until_the_marketplace_plan()
     {

@@ -451,10 +451,10 @@ namespace Dorderex.UI.Pages.Account.Settings
 
                 await db.SaveChangesAsync();
 
+                await LoadAsync();
+
                 FlashMessage = "Public site settings saved.";
                 FlashIsError = false;
-
-                await LoadAsync();
             }
             catch (DbUpdateException dbEx)
             {

@@ -158,9 +158,10 @@ public partial class Pos : ComponentBase, IDisposable
                 Cart.Lines.Sum(x => x.LineSubtotal)
                 + Cart.ManualLines.Sum(x => x.LineSubtotal);
 
-            // The echoed input is rounded to two places away from zero, so 12.345 shows as 12.35.
-            // The cart itself receives the clamped value unrounded.
-            DiscountInput = Math.Round(pct, 2, MidpointRounding.AwayFromZero);
+            // The echoed input is rounded to the cart's four places away from zero, so 12.34565 shows
+            // as 12.3457 and saving it again takes off the same amount. The cart rounds the clamped
+            // value itself.
+            DiscountInput = Math.Round(pct, 4, MidpointRounding.AwayFromZero);
 
             Cart.SetDiscountPercent(pct);
             DiscountPercent = Cart.DiscountPercent;

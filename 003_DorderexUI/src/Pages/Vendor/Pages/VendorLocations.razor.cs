@@ -201,6 +201,7 @@ public partial class VendorLocations : ComponentBase
             var assignments = await db.Set<VendorLocationAssignment>()
                 .AsNoTracking()
                 .Where(x => x.VendorId == vendor.VendorId && x.WorkspaceId == vendor.WorkspaceId)
+                .Where(x => x.EndUtc == null || x.EndUtc >= DateTime.UtcNow)
                 .Include(x => x.Location)
                 .ToListAsync();
 
@@ -422,7 +423,6 @@ public partial class VendorLocations : ComponentBase
                 : $"Thanks. Your inquiry for space {_selectedLocation.LocationCode} was sent to the owner.";
 
             ResetInquiryForm();
-            _showRequestModal = false;
         }
         catch (Exception ex)
         {

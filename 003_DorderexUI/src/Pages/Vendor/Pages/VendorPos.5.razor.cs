@@ -69,10 +69,11 @@ public partial class VendorPos : ComponentBase, IDisposable
                 ManualCardPaymentName = NormalizeManualCardPaymentName(pubSet?.ManualCardPaymentName);
 
                 // Distinct collapses duplicate assignments of the same location. Inactive
-                // locations and locations from other workspaces are dropped.
+                // locations, ended assignments and locations from other workspaces are dropped.
                 _locationOptions = await db.VendorLocationAssignments
                     .Join(db.Locations, a => a.LocationId, l => l.Id, (a, l) => new { a, l })
-                    .Where(x => x.a.VendorId == _vendorId && x.l.WorkspaceId == _workspaceId && x.l.IsActive)
+                    .Where(x => x.a.VendorId == _vendorId && x.l.WorkspaceId == _workspaceId && x.l.IsActive
+                        && (x.a.EndUtc == null || x.a.EndUtc >= DateTime.UtcNow))
                     .OrderBy(x => x.l.LocationCode)
                     .Select(x => x.l)
                     .AsNoTracking()
