@@ -181,9 +181,9 @@ public sealed class VendorPortalTests : IDisposable
         var pos = ctx.Render<VendorPos>();
         pos.WaitForAssertion(() => Assert.False(pos.Find("#barcodeInput").HasAttribute("disabled")));
         pos.Find("#barcodeInput").Input("NEW1");
-        await pos.Find("#barcodeInput").KeyDownAsync(new Microsoft.AspNetCore.Components.Web.KeyboardEventArgs { Key = "Enter" });
+        await pos.Find("#barcodeInput").KeyDownAsync(Key.Enter);
         await pos.WaitForElement("button:contains('Add to Inventory')").ClickAsync(new());
-        Assert.Equal(["", "A1"], pos.FindAll("select").First(s => s.InnerHtml.Contains("Select location")).QuerySelectorAll("option").Select(o => o.TextContent.Trim() == "Select location" ? "" : o.TextContent.Trim()));
+        Assert.Equal(["Select location", "A1"], pos.FindAll("select").First(s => s.InnerHtml.Contains("Select location")).QuerySelectorAll("option").Select(o => o.TextContent));
 
         pos.Find("input[placeholder='e.g., 017']").Change("17");
         await pos.FindAll("button").First(b => b.TextContent.Contains("Save & Add")).ClickAsync(new());
