@@ -158,10 +158,13 @@ public sealed class VendorPortalTests : IDisposable
     {
         var (ws, ann, _) = await SeedAsync();
         var a2 = await EndedBoothAsync(ws, ann);
+        await using (var db = Db())
+            await db.Locations.Where(l => l.WorkspaceId == ws && l.LocationCode == "A1").ExecuteUpdateAsync(s => s.SetProperty(l => l.WidthFeet, 10m).SetProperty(l => l.DepthFeet, 8m));
         await using var ctx = await SignedInAsync(ann, "/vendor/locations");
         var cut = ctx.Render<VendorLocations>();
         cut.WaitForAssertion(() => Assert.Contains("1 assigned", cut.Markup));
         Assert.Contains("1 available", cut.Markup);
+        Assert.Equal("80", cut.FindAll(".vp-stat-card").Single(c => c.TextContent.Contains("Total Assigned Sq Ft")).QuerySelector(".vp-stat-value")!.TextContent);
 
         await cut.InvokeAsync(() => cut.FindComponent<Dorderex.UI.Components.Shared.LocationMapBoard>().Instance.SelectedLocationIdChanged.InvokeAsync(a2.Id));
         cut.FindAll("input.vp-request-input:not([disabled])")[0].Change("Ann Lee");

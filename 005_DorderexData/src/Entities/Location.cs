@@ -27,5 +27,5 @@ public class Location
     public bool ShowOnMap { get; set; }
     public DateTime CreatedUtc { get; set; }
     public DateTime UpdatedUtc { get; set; }
-    public decimal? SquareFeet { get; set; }
+    public decimal? SquareFeet => WidthFeet is null || DepthFeet is null ? null : WidthFeet * DepthFeet;
 }
