@@ -338,13 +338,13 @@ namespace Dorderex.App.Services
             // SQLite needs a write lock before reading the counter. This prevents
             // the same counter row from handing out the same sequence to two
             // rapid checkouts on the same computer.
-            if (db.Database.ProviderName?.Contains("Sqlite", StringComparison.OrdinalIgnoreCase) == true
-                && db.Database.CurrentTransaction == null)
-            {
-                // This opens a transaction on the connection only when none is active yet. The
-                // counter read and update that follow then run under the write lock.
-                await db.Database.ExecuteSqlRawAsync("BEGIN IMMEDIATE;");
-            }
+            // This opens a transaction on the connection only when none is active yet. The
+            // counter read and update that follow then run under the write lock.
+            await using var counterTransaction =
+                db.Database.ProviderName?.Contains("Sqlite", StringComparison.OrdinalIgnoreCase) == true
+                && db.Database.CurrentTransaction == null
+                    ? await db.Database.BeginTransactionAsync()
+                    : null;
 
             const int maxAttempts = 10;
             for (var attempt = 1; attempt <= maxAttempts; attempt++)
@@ -388,6 +388,7 @@ namespace Dorderex.App.Services
                             continue;
                         }
 
+                        if (counterTransaction != null) await counterTransaction.CommitAsync();
                         return $"{datePart}-{firstSeq:0000}";
                     }
 
@@ -405,7 +406,10 @@ namespace Dorderex.App.Services
 
                         // Protect against old rows or imported data that already used the number.
                         if (!await SaleNumberExistsAsync(db, workspaceId, candidate))
+                        {
+                            if (counterTransaction != null) await counterTransaction.CommitAsync();
                             return candidate;
+                        }
                     }
 
                     // This is thrown inside the try, but it is not a busy or locked SQLite error,
