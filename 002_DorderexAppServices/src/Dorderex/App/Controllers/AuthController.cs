@@ -417,9 +417,10 @@ public sealed class AuthController : Controller
                 $"&needsConfirm=1&returnUrl={Uri.EscapeDataString(returnUrl)}&email={Uri.EscapeDataString(email)}");
         }
 
-        // The security stamp is rotated before the password sign-in. Any existing sessions for
-        // this user become invalid on their next validation, even if this attempt fails.
-        await _users.UpdateSecurityStampAsync(user);
+        // The security stamp is rotated before the password sign-in when the password is correct.
+        // Any existing sessions for this user become invalid on their next validation.
+        if (await _users.CheckPasswordAsync(user, password))
+            await _users.UpdateSecurityStampAsync(user);
 
         // lockoutOnFailure counts wrong passwords toward Identity's lockout, which the IsLockedOut
         // branch below reports.
@@ -727,7 +728,8 @@ public sealed class AuthController : Controller
             return null;
 
         // Prevent protocol-relative URLs that can escape the domain.
-        if (returnUrl.StartsWith("//", StringComparison.OrdinalIgnoreCase))
+        if (returnUrl.StartsWith("//", StringComparison.OrdinalIgnoreCase) ||
+            returnUrl.StartsWith("/\\", StringComparison.Ordinal))
             return null;
 
         return returnUrl;
