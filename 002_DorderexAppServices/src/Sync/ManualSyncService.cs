@@ -214,7 +214,7 @@ public sealed class ManualSyncService(
                     Taxable = x.Taxable,
                     OnHand = x.OnHand,
                     IsActive = x.IsActive,
-                    ShowOnline = x.ShowOnline || x.IsActive,
+                    ShowOnline = x.ShowOnline,
                     IsFeatured = x.IsFeatured,
                     UpdatedUtc = x.UpdatedUtc
                 })
