@@ -349,7 +349,14 @@ public partial class VendorLayout : LayoutComponentBase, IDisposable
         UpdatePageMeta();
         // Reloaded on each navigation because the workspace, host branding and POS entitlement can
         // differ between pages.
-        _vendorCtx = await VendorPortalContext.GetCurrentAsync();
+        try
+        {
+            _vendorCtx = await VendorPortalContext.GetCurrentAsync();
+        }
+        catch
+        {
+            _vendorCtx = null;
+        }
         await LoadPublicPortalContextAsync();
 
         await LoadSupportHrefAsync();
