@@ -913,7 +913,8 @@ namespace Dorderex.UI.Pages.Account.BillingArea
                 return false;
 
             return candidate.StartsWith("/", StringComparison.OrdinalIgnoreCase)
-                   && !candidate.StartsWith("//", StringComparison.OrdinalIgnoreCase);
+                   && !candidate.StartsWith("//", StringComparison.OrdinalIgnoreCase)
+                   && !candidate.StartsWith("/\\", StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
