@@ -2,6 +2,7 @@ using System;
 using Microsoft.AspNetCore.Antiforgery;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Http;
@@ -22,6 +23,7 @@ public class ForgotPassword : ComponentBase
     [Inject] private IAppMode AppMode { get; set; } = default!;
     [Inject] private IAntiforgery Antiforgery { get; set; } = default!;
     [Inject] private IHttpContextAccessor HttpContextAccessor { get; set; } = default!;
+    [Inject] private AntiforgeryStateProvider AntiforgeryState { get; set; } = default!;
     [Inject] private NavigationManager Nav { get; set; } = default!;
 
     /// <summary>
@@ -172,7 +174,8 @@ public class ForgotPassword : ComponentBase
         {
             var s = r.ToString();
             if (s.StartsWith("/", StringComparison.OrdinalIgnoreCase) &&
-                !s.StartsWith("//", StringComparison.OrdinalIgnoreCase))
+                !s.StartsWith("//", StringComparison.OrdinalIgnoreCase) &&
+                !s.StartsWith("/\\", StringComparison.Ordinal))
                 ReturnUrl = s;
         }
 
@@ -181,15 +184,15 @@ public class ForgotPassword : ComponentBase
             _email = email.ToString();
         }
 
-        // The token can only be minted while a live HTTP request exists, which holds during the
-        // prerender pass; with no context the page fails loudly rather than posting without a
-        // token.
-        var ctx = HttpContextAccessor.HttpContext
-            ?? throw new InvalidOperationException("No HttpContext. Ensure AddHttpContextAccessor().");
+        // The token is minted from the live HTTP request during the prerender pass; the
+        // interactive pass, which has none, takes the token carried over from prerendering.
+        var ctx = HttpContextAccessor.HttpContext;
 
         // GetAndStoreTokens also sets the antiforgery cookie on the response, so it must run
         // before the response starts for the cookie and hidden token to match.
-        _antiToken = Antiforgery.GetAndStoreTokens(ctx).RequestToken
+        _antiToken = (ctx is not null && !ctx.Response.HasStarted
+                ? Antiforgery.GetAndStoreTokens(ctx).RequestToken
+                : AntiforgeryState.GetAntiforgeryToken()?.Value)
             ?? throw new InvalidOperationException("Unable to generate antiforgery token.");
     }
 
