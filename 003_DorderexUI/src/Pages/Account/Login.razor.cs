@@ -457,7 +457,8 @@ public class Login : ComponentBase
             return null;
 
         if (returnUrl.StartsWith("/", StringComparison.OrdinalIgnoreCase) &&
-            !returnUrl.StartsWith("//", StringComparison.OrdinalIgnoreCase))
+            !returnUrl.StartsWith("//", StringComparison.OrdinalIgnoreCase) &&
+            !returnUrl.StartsWith("/\\", StringComparison.OrdinalIgnoreCase))
         {
             return returnUrl;
         }
