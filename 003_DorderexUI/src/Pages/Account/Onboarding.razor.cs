@@ -477,6 +477,10 @@ namespace Dorderex.UI.Pages.Account
             {
                 await RefreshSetupAsync();
             }
+            catch (NavigationException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 // The exception message is appended to the text the user sees. RenderLoadError
