@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Antiforgery;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Http;
@@ -19,6 +20,8 @@ namespace Dorderex.UI.Pages.Account;
 public class ResetPassword : ComponentBase
 {
     [Inject] IAppMode AppMode { get; set; } = default!;
+
+    [Inject] AntiforgeryStateProvider AntiforgeryState { get; set; } = default!;
 
     [Inject] IAntiforgery Antiforgery { get; set; } = default!;
 
@@ -228,12 +231,17 @@ public class ResetPassword : ComponentBase
 
         var http = HttpContextAccessor.HttpContext;
 
-        // HttpContext is present only while the page is rendered within a request. Without it no
-        // antiforgery token is issued, the hidden field stays empty and submit stays disabled.
+        // HttpContext is present only while the page is rendered within a request. Without it the
+        // token is read from the state persisted during prerendering; if none exists the hidden
+        // field stays empty and submit stays disabled.
         if (http is not null)
         {
             var set = Antiforgery.GetAndStoreTokens(http);
             _antiToken = set.RequestToken ?? "";
+        }
+        else
+        {
+            _antiToken = AntiforgeryState.GetAntiforgeryToken()?.Value ?? "";
         }
 
         // This message replaces any error passed in the query string, so a missing token always
