@@ -122,7 +122,17 @@ namespace Dorderex.UI.Pages.Account.Settings
                     return;
                 }
 
-                WorkspaceId = GetWorkspaceIdFromUrl() ?? user.WorkspaceId;
+                var urlWorkspaceId = GetWorkspaceIdFromUrl();
+                if (urlWorkspaceId.HasValue &&
+                    user.WorkspaceId != Guid.Empty &&
+                    urlWorkspaceId.Value != user.WorkspaceId)
+                {
+                    FlashMessage = "You do not have access to that workspace.";
+                    FlashIsError = true;
+                    return;
+                }
+
+                WorkspaceId = urlWorkspaceId ?? user.WorkspaceId;
 
                 var entitlements = await BillingGate.GetEntitlementsAsync(WorkspaceId);
                 var normalizedPlan = NormalizePlan(entitlements.MonthlyPlan);
