@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Antiforgery;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Http;
@@ -21,6 +22,8 @@ public class Setup : ComponentBase
     [Inject] IAntiforgery Antiforgery { get; set; } = default!;
 
     [Inject] IHttpContextAccessor HttpContextAccessor { get; set; } = default!;
+
+    [Inject] AntiforgeryStateProvider AntiforgeryState { get; set; } = default!;
 
     [Inject] NavigationManager Nav { get; set; } = default!;
 
@@ -168,12 +171,17 @@ public class Setup : ComponentBase
 
         var http = HttpContextAccessor.HttpContext;
 
-        // The token is issued only while a live HttpContext exists. With no context the token
-        // stays empty, the submit button stays disabled and the error below is shown.
+        // The token is issued while a live HttpContext exists. With no context it is read from the
+        // state persisted during prerendering; if none exists the token stays empty, the submit
+        // button stays disabled and the error below is shown.
         if (http is not null)
         {
             var set = Antiforgery.GetAndStoreTokens(http);
             _antiToken = set.RequestToken ?? "";
+        }
+        else
+        {
+            _antiToken = AntiforgeryState.GetAntiforgeryToken()?.Value ?? "";
         }
 
         // This overwrites any "e" query error, so a token failure message always wins.
