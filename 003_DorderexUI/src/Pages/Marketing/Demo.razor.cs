@@ -191,7 +191,7 @@ public partial class Demo : ComponentBase, IDisposable
 
         // Invariant culture is tried first so "1.99" parses the same everywhere; the second parse
         // falls back to the current culture for local formats such as "1,99".
-        if (!decimal.TryParse(priceRaw, NumberStyles.Number, CultureInfo.InvariantCulture, out var price))
+        if (!decimal.TryParse(priceRaw, NumberStyles.Number & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var price))
         {
             if (!decimal.TryParse(priceRaw, out price))
             {
