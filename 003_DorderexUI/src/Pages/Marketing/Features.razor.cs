@@ -89,7 +89,7 @@ public class Features : ComponentBase
             // The href is built on each render from ReturnUrl. Changing ReturnUrl changes the link
             // on the next render.
             __builder.AddAttribute(25, "href", RegisterUrl());
-            __builder.AddMarkupContent(26, "\r\n                                View Pricing\r\n                            ");
+            __builder.AddMarkupContent(26, "\r\n                                Get Started\r\n                            ");
             // This closes the conditional anchor. It must stay inside the if, or the element stack
             // goes out of balance in local mode.
             __builder.CloseElement();
