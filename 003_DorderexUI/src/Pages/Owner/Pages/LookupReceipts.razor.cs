@@ -235,14 +235,15 @@ public partial class LookupReceipts : ComponentBase
 
     private async Task<Guid> ResolveWorkspaceIdAsync()
     {
-        var fromUrl = GetWorkspaceIdFromUrl();
-        if (fromUrl.HasValue)
-            return fromUrl.Value;
-
         var authState = await AuthStateProvider.GetAuthenticationStateAsync();
         var user = await UserManager.GetUserAsync(authState.User);
+        var userWorkspaceId = user?.WorkspaceId ?? Guid.Empty;
 
-        return user?.WorkspaceId ?? Guid.Empty;
+        var fromUrl = GetWorkspaceIdFromUrl();
+        if (fromUrl.HasValue && fromUrl.Value == userWorkspaceId)
+            return fromUrl.Value;
+
+        return userWorkspaceId;
     }
 
     private async Task LoadPublicSiteModeAsync()
