@@ -451,8 +451,10 @@ namespace Dorderex.UI.Pages.Owner.Pages
 
                 // The receipt values above are captured before the cart is cleared. The clear
                 // resets _receiptPayload and the cart.
+                var receiptNote = ReceiptExternalPaymentNote;
                 await ClearPosCartAfterPaymentAsync(
                     $"Sale complete — {normalizedPaymentType}");
+                ReceiptExternalPaymentNote = receiptNote;
 
                 CloseCompleteModal();
                 ShowReceipt = true;
@@ -491,7 +493,7 @@ namespace Dorderex.UI.Pages.Owner.Pages
                     if (_effectiveWorkspaceId.HasValue)
                     {
                         latestSales = await db.Sales
-                            .Where(x => x.WorkspaceId == _effectiveWorkspaceId.Value)
+                            .Where(x => x.Id == saleId && x.WorkspaceId == _effectiveWorkspaceId.Value)
                             .OrderByDescending(x => x.CompletedAt)
                             .Take(100)
                             .ToListAsync();
