@@ -229,10 +229,19 @@ public partial class Products
         if (SelectedFile is null)
             return;
 
-        await using var stream = SelectedFile.OpenReadStream(maxAllowedSize: 10 * 1024 * 1024);
-        using var reader = new StreamReader(stream);
+        string text;
+        try
+        {
+            await using var stream = SelectedFile.OpenReadStream(maxAllowedSize: 10 * 1024 * 1024);
+            using var reader = new StreamReader(stream);
 
-        var text = await reader.ReadToEndAsync();
+            text = await reader.ReadToEndAsync();
+        }
+        catch (IOException ex)
+        {
+            CsvStatusMessage = "Could not read the CSV file. " + ex.Message;
+            return;
+        }
 
         // Splitting on '\n' breaks quoted fields that contain line breaks into separate rows, even
         // though EscapeCsv quotes such values on export.
