@@ -171,11 +171,14 @@ namespace Dorderex.UI.Pages.Owner.Pages
 
                         if (_workspaceId == Guid.Empty)
                             _workspaceId = u?.WorkspaceId ?? Guid.Empty;
+                        else if (_workspaceId != (u?.WorkspaceId ?? Guid.Empty))
+                            _workspaceId = Guid.Empty;
                     }
                 }
                 catch
                 {
                     CashierName = "Cashier";
+                    _workspaceId = Guid.Empty;
                 }
 
                 if (_workspaceId == Guid.Empty)
