@@ -1738,7 +1738,9 @@ public class Map : ComponentBase
             "reserved" => BoothStatus.Reserved,
             "pending" => BoothStatus.Reserved,
 
-            _ => isActive ? BoothStatus.Available : BoothStatus.Unavailable
+            "" => isActive ? BoothStatus.Available : BoothStatus.Unavailable,
+
+            _ => BoothStatus.Unavailable
         };
     }
 
