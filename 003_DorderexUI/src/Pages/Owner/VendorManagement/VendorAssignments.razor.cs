@@ -318,13 +318,13 @@ namespace Dorderex.UI.Pages.Owner.VendorManagement
 
             builder.OpenElement(117, "td");
             builder.AddAttribute(118, "class", "d-none d-lg-table-cell");
-            builder.AddContent(119, row.StartUtc.ToLocalTime().ToString("MMM d, yyyy"));
+            builder.AddContent(119, row.StartUtc.ToString("MMM d, yyyy"));
             builder.CloseElement();
             builder.AddMarkupContent(120, "\r\n\r\n                        ");
 
             builder.OpenElement(121, "td");
             builder.AddAttribute(122, "class", "d-none d-lg-table-cell");
-            builder.AddContent(123, row.EndUtc?.ToLocalTime().ToString("MMM d, yyyy") ?? "—");
+            builder.AddContent(123, row.EndUtc?.ToString("MMM d, yyyy") ?? "—");
             builder.CloseElement();
             builder.AddMarkupContent(124, "\r\n\r\n                        ");
 
@@ -826,7 +826,7 @@ namespace Dorderex.UI.Pages.Owner.VendorManagement
         }
 
         /// <summary>
-        /// Stored dates are shown as local calendar dates for editing. EditTarget keeps the row so
+        /// Stored calendar dates are shown as they are for editing. EditTarget keeps the row so
         /// Save updates it instead of adding a new one.
         /// </summary>
         private void OpenEdit(VendorLocationAssignment row)
@@ -835,8 +835,8 @@ namespace Dorderex.UI.Pages.Owner.VendorManagement
             EditTarget = row;
             EditVendorId = row.VendorId;
             EditLocationId = row.LocationId;
-            EditStartDate = row.StartUtc.ToLocalTime().Date;
-            EditEndDate = row.EndUtc?.ToLocalTime().Date;
+            EditStartDate = row.StartUtc.Date;
+            EditEndDate = row.EndUtc?.Date;
             EditMonthlyRentOverride = row.MonthlyRentOverride;
             EditIsPrimary = row.IsPrimary;
             ShowEditor = true;
