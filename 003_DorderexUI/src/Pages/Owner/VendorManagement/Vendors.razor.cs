@@ -97,7 +97,7 @@ namespace Dorderex.UI.Pages.Owner.VendorManagement
 
                 _workspaceId = GetWorkspaceIdFromUrl() ?? user.WorkspaceId;
 
-                if (_workspaceId == Guid.Empty)
+                if (_workspaceId == Guid.Empty || _workspaceId != user.WorkspaceId)
                 {
                     Nav.NavigateTo("/owner", true);
                     return;
