@@ -263,14 +263,15 @@ public partial class VendorsList : ComponentBase
     private async Task<Guid?> GetWorkspaceIdAsync(AppDbContext db)
     {
         var urlWorkspaceId = GetWorkspaceIdFromUrl();
-        if (urlWorkspaceId.HasValue)
-            return urlWorkspaceId.Value;
 
         var auth = await AuthProvider.GetAuthenticationStateAsync();
         var uid = auth.User.FindFirstValue(ClaimTypes.NameIdentifier);
         if (string.IsNullOrWhiteSpace(uid)) return null;
 
         var row = await db.Users.AsNoTracking().FirstOrDefaultAsync(x => x.Id == uid);
+        if (urlWorkspaceId.HasValue)
+            return row?.WorkspaceId == urlWorkspaceId.Value ? urlWorkspaceId : null;
+
         return row?.WorkspaceId;
     }
 
