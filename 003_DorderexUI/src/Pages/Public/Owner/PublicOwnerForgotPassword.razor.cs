@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Antiforgery;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Http;
@@ -25,6 +26,7 @@ namespace Dorderex.UI.Pages.Public.Owner
         [Inject] private IAppMode AppMode { get; set; } = default!;
         [Inject] private IAntiforgery Antiforgery { get; set; } = default!;
         [Inject] private IHttpContextAccessor HttpContextAccessor { get; set; } = default!;
+        [Inject] private AntiforgeryStateProvider AntiforgeryState { get; set; } = default!;
         [Inject] private NavigationManager Nav { get; set; } = default!;
 
         private PublicWorkspaceContext? market;
@@ -223,15 +225,23 @@ namespace Dorderex.UI.Pages.Public.Owner
             if (qs.TryGetValue("email", out var email) && !string.IsNullOrWhiteSpace(email))
                 _email = email.ToString();
 
-            // The token needs the live HTTP request. Without it, or without a token,
-            // initialization fails outright instead of rendering a form that would be rejected.
-            var ctx = HttpContextAccessor.HttpContext
-                ?? throw new InvalidOperationException("No HttpContext. Ensure AddHttpContextAccessor().");
+            // The token comes from the live HTTP request when one is available, otherwise from the
+            // state carried over from prerendering. Without a token, initialization fails outright
+            // instead of rendering a form that would be rejected.
+            var ctx = HttpContextAccessor.HttpContext;
 
             // GetAndStoreTokens also sets the cookie half of the token pair, so it must run while
             // the response can still carry cookies.
-            _antiToken = Antiforgery.GetAndStoreTokens(ctx).RequestToken
-                ?? throw new InvalidOperationException("Unable to generate antiforgery token.");
+            if (ctx is not null && !ctx.Response.HasStarted)
+            {
+                _antiToken = Antiforgery.GetAndStoreTokens(ctx).RequestToken
+                    ?? throw new InvalidOperationException("Unable to generate antiforgery token.");
+            }
+            else
+            {
+                _antiToken = AntiforgeryState.GetAntiforgeryToken()?.Value
+                    ?? throw new InvalidOperationException("Unable to generate antiforgery token.");
+            }
 
             isLoading = false;
         }
