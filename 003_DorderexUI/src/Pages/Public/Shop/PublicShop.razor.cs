@@ -1372,7 +1372,7 @@ public class PublicShop : ComponentBase
             query = query.Where(x => x.Price <= maxPrice);
         }
 
-        // "Available" tests IsActive and ShowOnline; it does not look at quantity.
+        // "Available" tests IsActive; it does not look at quantity.
         query = SelectedAvailability switch
         {
             AvailabilityOption.Available => query.Where(IsAvailable),
@@ -1420,7 +1420,7 @@ public class PublicShop : ComponentBase
 
     private static bool IsAvailable(Product product)
     {
-        return product.IsActive && product.ShowOnline;
+        return product.IsActive;
     }
 
     /// <summary>
@@ -1588,6 +1588,9 @@ public class PublicShop : ComponentBase
 
         if (!ShowImagesOnly)
             dict["images"] = "all";
+
+        foreach (var key in new[] { "q", "category", "subcategory", "vendor", "location", "min", "max", "sort", "availability", "page", "images" })
+            dict.TryAdd(key, null);
 
         var targetUri = Nav.GetUriWithQueryParameters(dict);
         // Replaces the history entry instead of adding one, so each keystroke in search does not
