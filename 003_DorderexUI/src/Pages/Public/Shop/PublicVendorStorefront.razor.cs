@@ -216,7 +216,7 @@ namespace Dorderex.UI.Pages.Public.Shop
             builder.AddMarkupContent(46, StorefrontStyles);
         }
 
-        protected override async Task OnInitializedAsync()
+        protected override async Task OnParametersSetAsync()
         {
             // The market is chosen from the request host name, so the same vendor id under another
             // domain resolves in a different workspace.
