@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Antiforgery;
 using Microsoft.AspNetCore.Authorization;
@@ -35,6 +36,7 @@ public class PublicVendorForgotPassword : ComponentBase
     [Inject] private IAppMode AppMode { get; set; } = default!;
     [Inject] private IAntiforgery Antiforgery { get; set; } = default!;
     [Inject] private IHttpContextAccessor HttpContextAccessor { get; set; } = default!;
+    [Inject] private AntiforgeryStateProvider AntiforgeryState { get; set; } = default!;
 
     /// <summary>
     /// Stays null when the host resolves to no market; a market without a WorkspaceId is shown as
@@ -424,16 +426,15 @@ public class PublicVendorForgotPassword : ComponentBase
             _email = emailInput.ToString();
         }
 
-        // Needs the live HTTP request to issue tokens; throws if the accessor is not registered or
-        // no request is in scope, which stops initialization before isLoading is cleared.
-        var httpCtx = HttpContextAccessor.HttpContext
-            ?? throw new InvalidOperationException("No HttpContext. Ensure AddHttpContextAccessor().");
+        // Tokens are issued from the live HTTP request during prerender; the interactive pass,
+        // which has none, takes the token carried over from prerendering.
+        var httpCtx = HttpContextAccessor.HttpContext;
 
         // GetAndStoreTokens also writes the cookie half of the token pair to the response, so it
         // must run while the response can still set cookies.
-        _antiToken = Antiforgery
-            .GetAndStoreTokens(httpCtx)
-            .RequestToken
+        _antiToken = (httpCtx is not null && !httpCtx.Response.HasStarted
+                ? Antiforgery.GetAndStoreTokens(httpCtx).RequestToken
+                : AntiforgeryState.GetAntiforgeryToken()?.Value)
             ?? throw new InvalidOperationException("Unable to generate antiforgery token.");
 
         // Set last, so the form only renders once the market, messages and token are all in place.
