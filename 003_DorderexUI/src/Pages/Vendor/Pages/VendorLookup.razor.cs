@@ -36,6 +36,7 @@ namespace Dorderex.UI.Pages.Vendor.Pages
 
         private bool IsLoading;
         private bool HasSearched;
+        private int _lookupVersion;
 
         private List<Product> Matches = new();
         private Product? Result;
@@ -333,6 +334,7 @@ namespace Dorderex.UI.Pages.Vendor.Pages
         /// </summary>
         private async Task LookupAsync()
         {
+            var lookupVersion = ++_lookupVersion;
             PageError = null;
             Result = null;
             Matches.Clear();
@@ -389,6 +391,8 @@ namespace Dorderex.UI.Pages.Vendor.Pages
                         (_isPublicMode || p.VendorId == vendorId) &&
                         (p.Barcode == term || p.LookupCode == term));
 
+                if (lookupVersion != _lookupVersion) return;
+
                 if (exact != null)
                 {
                     ApplyLocationFallback(exact);
@@ -415,6 +419,8 @@ namespace Dorderex.UI.Pages.Vendor.Pages
                                 .Replace(" ", "")
                                 .ToUpper() == compactTerm);
 
+                    if (lookupVersion != _lookupVersion) return;
+
                     if (normalizedExact != null)
                     {
                         ApplyLocationFallback(normalizedExact);
@@ -425,7 +431,7 @@ namespace Dorderex.UI.Pages.Vendor.Pages
 
                 // This stage applies to names, barcodes, lookup codes, categories and
                 // subcategories. Ordering by name before Take makes the 25-row cap deterministic.
-                Matches = await db.Products
+                var matches = await db.Products
                     .AsNoTracking()
                     .Include(p => p.Location)
                     .Where(p =>
@@ -442,6 +448,8 @@ namespace Dorderex.UI.Pages.Vendor.Pages
                     .OrderBy(p => p.Name)
                     .Take(25)
                     .ToListAsync();
+                if (lookupVersion != _lookupVersion) return;
+                Matches = matches;
                 foreach (var match in Matches)
                 {
                     ApplyLocationFallback(match);
@@ -456,7 +464,7 @@ namespace Dorderex.UI.Pages.Vendor.Pages
             }
             catch (Exception ex)
             {
-                PageError = ex.GetBaseException().Message;
+                if (lookupVersion == _lookupVersion) PageError = ex.GetBaseException().Message;
             }
             finally
             {
