@@ -52,6 +52,7 @@ public partial class VendorPos : ComponentBase, IDisposable
                 if (!_vendorPosEnabled)
                 {
                     _pageError = "Vendor POS is available on the Marketplace plan.";
+                    _loading = false;
                     return;
                 }
 
