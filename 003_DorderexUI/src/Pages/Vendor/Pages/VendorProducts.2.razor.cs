@@ -671,6 +671,9 @@ namespace Dorderex.UI.Pages.Vendor.Pages
             try
             {
                 await using var uow = Uow.Create();
+                await using var tx = Ctx.Database.CurrentTransaction is null
+                    ? await Ctx.Database.BeginTransactionAsync()
+                    : null;
 
                 Product p;
 
@@ -837,6 +840,7 @@ namespace Dorderex.UI.Pages.Vendor.Pages
 
                 // This second save persists only the image fields set just above.
                 await Ctx.SaveChangesAsync();
+                if (tx is not null) await tx.CommitAsync();
                 await LoadAsync();
                 ResetPendingImage();
                 CloseEditor();
@@ -847,6 +851,7 @@ namespace Dorderex.UI.Pages.Vendor.Pages
                     ex.InnerException?.Message
                     ?? ex.Message
                     ?? "";
+                Ctx.ChangeTracker.Clear();
             }
         }
 
@@ -1063,6 +1068,13 @@ namespace Dorderex.UI.Pages.Vendor.Pages
                     return;
                 }
 
+                if (!string.IsNullOrWhiteSpace(CsvMismatches))
+                {
+                    CsvStatusMessage = $"CSV import blocked: {CsvMismatches}";
+                    StateHasChanged();
+                    return;
+                }
+
                 // Any invalid row blocks the whole file; nothing is imported partially from here.
                 if (CsvPreview.Any(x => !x.IsValid))
                 {
@@ -1132,6 +1144,8 @@ namespace Dorderex.UI.Pages.Vendor.Pages
                 StateHasChanged();
 
                 await using var uow = Uow.Create();
+
+                CsvMismatches = null;
 
                 // Imports without re-running the preview or checking row validity. Success again
                 // depends only on the callback leaving CsvMismatches empty.
