@@ -276,6 +276,10 @@ public partial class VendorProducts:ComponentBase
 
         var destinationPath = Path.Combine(uploadFolder, fileName);
 
+        // OpenReadStream throws when the file exceeds MaxImageBytes. The old files are still
+        // in place at that point.
+        await using var sourceStream = file.OpenReadStream(maxAllowedSize: MaxImageBytes);
+
         var existingFiles = Directory.GetFiles(uploadFolder, $"{safeBarcode}.*");
 
         foreach (var existingFile in existingFiles)
@@ -283,9 +287,6 @@ public partial class VendorProducts:ComponentBase
             File.Delete(existingFile);
         }
 
-        // OpenReadStream throws when the file exceeds MaxImageBytes. The old files are already
-        // deleted by then.
-        await using var sourceStream = file.OpenReadStream(maxAllowedSize: MaxImageBytes);
         await using var destinationStream = File.Create(destinationPath);
 
         await sourceStream.CopyToAsync(destinationStream);
@@ -597,7 +598,7 @@ public partial class VendorProducts:ComponentBase
                 VendorPriceTierID = resolvedTierId,
                 MinQty = decimal.TryParse(row.MinQty, NumberStyles.Any, CultureInfo.InvariantCulture, out var mq) ? mq : 1,
                 IsActive = true,
-                UnitCost = decimal.TryParse(row.Units, NumberStyles.Any, CultureInfo.InvariantCulture, out var uc) ? uc : null,
+                UnitCost = decimal.TryParse(row.CaseCost, NumberStyles.Any, CultureInfo.InvariantCulture, out var uc) ? uc / Math.Max(int.TryParse(row.Units, out var uu) ? uu : 1, 1) : null,
                 CaseCost = decimal.TryParse(row.CaseCost, NumberStyles.Any, CultureInfo.InvariantCulture, out var cc) ? cc : null,
                 UnitPrice = decimal.TryParse(row.UnitPrice, NumberStyles.Any, CultureInfo.InvariantCulture, out var up) ? up : null,
                 WholesalePrice = decimal.TryParse(row.WholesalePrice, NumberStyles.Any, CultureInfo.InvariantCulture, out var wp) ? wp : null,
@@ -748,7 +749,9 @@ public partial class VendorProducts:ComponentBase
 
         var products = await Db.VendorProducts
             .Where(p =>
-                p.VendorID == VendorID )
+                p.VendorID == VendorID
+                && p.VendorPriceTierID == productsTierFilter
+                && p.InventoryOnHand != 0)
             .ToListAsync();
 
         var updatedCount = 0;
@@ -806,7 +809,8 @@ public partial class VendorProducts:ComponentBase
             }
         }
 
-        RestoreOriginalPricing(productDetail);
+        var detailId = productDetail?.VendorProductID;
+        RestoreOriginalPricing(detailId is null ? null : await Db.VendorProducts.FirstOrDefaultAsync(p => p.VendorProductID == detailId));
     }
 
     /// <summary>
