@@ -195,6 +195,11 @@ public partial class VendorPublicProfile : ComponentBase
 
             await db.SaveChangesAsync();
 
+            // Banner files the saved profile no longer points at are removed only after the save.
+            DeleteVendorBannerFiles(
+                Path.Combine(Env.WebRootPath, "uploads", "vendors", VendorId.ToString()),
+                vendor.BannerImageUrl);
+
             // The model takes the cleaned slug only after a successful save, so the View Profile
             // link never points at an unsaved slug.
             Model.PublicSlug = cleanedSlug;
@@ -247,10 +252,8 @@ public partial class VendorPublicProfile : ComponentBase
             var uploadsDir = Path.Combine(Env.WebRootPath, "uploads", "vendors", VendorId.ToString());
             Directory.CreateDirectory(uploadsDir);
 
-            // Every "banner-*" file in the vendor's folder is deleted before the new one is
-            // written, so a failed copy below leaves no banner file on disk even though the saved
-            // record may still point at one.
-            DeleteVendorBannerFiles(uploadsDir);
+            // Older "banner-*" files are kept until the profile is saved, so the saved record
+            // still points at an existing file if the copy fails or the page is left unsaved.
 
             var extension = Path.GetExtension(uploadFile.Name).ToLowerInvariant();
             // A fresh GUID per upload keeps the file name unique; the extension comes from the
@@ -280,8 +283,8 @@ public partial class VendorPublicProfile : ComponentBase
     }
 
     /// <summary>
-    /// Clearing the URL does not delete the file. The old file is removed only by the next upload's
-    /// cleanup.
+    /// Clearing the URL does not delete the file. The old file is removed only by the cleanup after
+    /// the next successful save.
     /// </summary>
     private void RemoveBanner()
     {
@@ -290,13 +293,20 @@ public partial class VendorPublicProfile : ComponentBase
         FlashIsError = false;
     }
 
-    private static void DeleteVendorBannerFiles(string folder)
+    private static void DeleteVendorBannerFiles(string folder, string? keepUrl)
     {
         if (!Directory.Exists(folder))
             return;
 
+        var keepName = string.IsNullOrWhiteSpace(keepUrl)
+            ? null
+            : Path.GetFileName(keepUrl.Split('?')[0]);
+
         foreach (var file in Directory.EnumerateFiles(folder, "banner-*"))
         {
+            if (string.Equals(Path.GetFileName(file), keepName, StringComparison.Ordinal))
+                continue;
+
             try
             {
                 File.Delete(file);
