@@ -481,6 +481,7 @@ public class VendorWebsite : ComponentBase
             // alert.
             Message = "Unable to load website settings. " + ex.GetBaseException().Message;
             MessageIsError = true;
+            VendorId = 0;
         }
         finally
         {
