@@ -149,7 +149,7 @@ public sealed class QuestPdfLabelGenerator : ILabelPdfGenerator
                         table.Cell()
                             .PaddingRight(padRightIn, Unit.Inch)
                             .PaddingBottom(padBottomIn, Unit.Inch)
-                            .Height(labelHIn, Unit.Inch)
+                            .Height(cellHIn, Unit.Inch)
                             .Element(cell =>
                             {
                                 cell.Padding(innerPadIn, Unit.Inch)
