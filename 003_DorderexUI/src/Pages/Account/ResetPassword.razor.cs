@@ -197,7 +197,7 @@ public class ResetPassword : ComponentBase
         {
             var returnUrl = r.ToString();
 
-            if (returnUrl.StartsWith("/") && !returnUrl.StartsWith("//"))
+            if (returnUrl.StartsWith("/") && !returnUrl.StartsWith("//") && !returnUrl.StartsWith("/\\"))
             {
                 ReturnUrl = returnUrl;
             }

@@ -110,7 +110,8 @@ namespace Dorderex.UI.Pages.Account
                 // "//host" is a protocol-relative link to another host and is rejected, as is any
                 // absolute URL. Anything rejected leaves the "/onboarding" default.
                 if (candidateReturnUrl.StartsWith("/", StringComparison.Ordinal) &&
-                    !candidateReturnUrl.StartsWith("//", StringComparison.Ordinal))
+                    !candidateReturnUrl.StartsWith("//", StringComparison.Ordinal) &&
+                    !candidateReturnUrl.StartsWith("/\\", StringComparison.Ordinal))
                 {
                     ReturnUrl = candidateReturnUrl;
                 }

@@ -31,7 +31,7 @@ public sealed class PublicOwnerLoginController : Controller
         IActionResult Back(string error)
         {
             var back = errorReturnUrl ?? "";
-            if (!back.StartsWith('/') || back.StartsWith("//")) back = "/owner-login";
+            if (!back.StartsWith('/') || back.StartsWith("//") || back.StartsWith("/\\")) back = "/owner-login";
             return Redirect(QueryHelpers.AddQueryString(back, "error", error));
         }
 

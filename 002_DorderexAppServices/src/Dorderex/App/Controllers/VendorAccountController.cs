@@ -71,7 +71,7 @@ public sealed class VendorAccountController : Controller
         {
             var back = errorReturnUrl ?? "";
             var sameHost = Uri.TryCreate(back, UriKind.Absolute, out var abs) && abs.Authority == Request.Host.Value;
-            if (!sameHost && !(back.StartsWith('/') && !back.StartsWith("//"))) back = "/vendor/login";
+            if (!sameHost && !(back.StartsWith('/') && !back.StartsWith("//") && !back.StartsWith("/\\"))) back = "/vendor/login";
             return Redirect(QueryHelpers.AddQueryString(back, new Dictionary<string, string?> { ["error"] = error, ["email"] = email }));
         }
 
@@ -84,6 +84,6 @@ public sealed class VendorAccountController : Controller
 
         await _signIn.SignInAsync(user, rememberMe);
         var target = returnUrl ?? "";
-        return LocalRedirect(target.StartsWith('/') && !target.StartsWith("//") ? target : "/vendor");
+        return LocalRedirect(target.StartsWith('/') && !target.StartsWith("//") && !target.StartsWith("/\\") ? target : "/vendor");
     }
 }

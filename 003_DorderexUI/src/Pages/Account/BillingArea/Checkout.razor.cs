@@ -827,7 +827,8 @@ namespace Dorderex.UI.Pages.Account.BillingArea
         {
             return !string.IsNullOrWhiteSpace(candidate)
                 && candidate.StartsWith("/", StringComparison.OrdinalIgnoreCase)
-                && !candidate.StartsWith("//", StringComparison.OrdinalIgnoreCase);
+                && !candidate.StartsWith("//", StringComparison.OrdinalIgnoreCase)
+                && !candidate.StartsWith("/\\", StringComparison.OrdinalIgnoreCase);
         }
 
         private void SelectPlan(string plan)
