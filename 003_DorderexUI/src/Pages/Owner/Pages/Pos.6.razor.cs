@@ -64,6 +64,11 @@ public partial class Pos : ComponentBase, IDisposable
             }
 
             _workspaceId = GetWorkspaceIdFromUrl() ?? user.WorkspaceId;
+            if (_workspaceId != user.WorkspaceId)
+            {
+                Nav.NavigateTo("/owner", forceLoad: true);
+                return;
+            }
 
             if (!AppMode.IsLocal)
             {

@@ -153,7 +153,6 @@ namespace Dorderex.UI.Pages.Owner.Pages
         private async Task<Guid?> GetWorkspaceIdAsync(AppDbContext db)
         {
             var idFromUrl = GetWorkspaceIdFromUrl();
-            if (idFromUrl is not null) return idFromUrl;
 
             var auth = await AuthProvider.GetAuthenticationStateAsync();
             var uid = auth.User.FindFirstValue(System.Security.Claims.ClaimTypes.NameIdentifier);
@@ -161,7 +160,7 @@ namespace Dorderex.UI.Pages.Owner.Pages
             if (string.IsNullOrWhiteSpace(uid)) return null;
 
             var u = await db.Users.AsNoTracking().FirstOrDefaultAsync(x => x.Id == uid);
-            return u?.WorkspaceId;
+            return idFromUrl is null || idFromUrl == u?.WorkspaceId ? u?.WorkspaceId : null;
         }
 
         private async Task<string> GetEffectivePlanKeyAsync(AppDbContext db, Guid workspaceId)
