@@ -47,9 +47,16 @@ public sealed class AccountTests(LocalAppFactory app) : IClassFixture<LocalAppFa
             "password", "password1", "confirmPassword", "password1", "formStartedUtcTicks", DateTime.UtcNow.AddSeconds(-5).Ticks.ToString());
         Assert.Equal("/owner/dashboard", to);
 
+        async Task<string?> Stamp()
+        {
+            using var scope = app.Services.CreateScope();
+            return (await scope.ServiceProvider.GetRequiredService<UserManager<ApplicationUser>>().FindByEmailAsync("owner@secondshop.com"))!.SecurityStamp;
+        }
+        var stamp = await Stamp();
         var c = Client();
         to = await PostAsync(c, "/login", "/auth/login", "email", "owner@secondshop.com", "password", "wrong-password");
         Assert.StartsWith("/login?error=Invalid%20login%20attempt.", to);
+        Assert.Equal(stamp, await Stamp());
 
         to = await PostAsync(c, "/login", "/auth/login", "email", "owner@secondshop.com", "password", "password1", "returnUrl", "/onboarding");
         Assert.Equal("/starting.html?mode=start&target=%2Fonboarding", to);
@@ -89,6 +96,11 @@ public sealed class AccountTests(LocalAppFactory app) : IClassFixture<LocalAppFa
         await setup.InvalidateAndRefreshAsync();
         Assert.Equal(100, setup.ProgressPercent);
         Assert.True(setup.IsSetupComplete);
+
+        await sp.GetRequiredService<UserManager<ApplicationUser>>().AddToRoleAsync(user, "Admin");
+        var c = Client();
+        await PostAsync(c, "/login", "/auth/login", "email", user.Email, "password", "password1");
+        Assert.Equal("http://localhost/owner/dashboard", (await c.GetAsync("/onboarding")).Headers.Location?.OriginalString);
     }
 
     [Fact]
