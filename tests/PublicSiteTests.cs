@@ -82,6 +82,15 @@ public sealed class PublicSiteTests(WebAppFactory f) : IClassFixture<WebAppFacto
         Assert.Contains("Mug", await c.GetStringAsync($"/vendors/{mug.VendorId}"));
     }
 
+    [Fact]
+    public async Task With_no_product_marked_online_the_shop_lists_the_active_ones_as_available()
+    {
+        var (ws, _, _) = await SeedAsync("instore");
+        await using (var db = Db())
+            await db.Products.Where(p => p.WorkspaceId == ws).ExecuteUpdateAsync(s => s.SetProperty(p => p.ShowOnline, false));
+        Assert.Contains("Mug", await Client("instore.localhost").GetStringAsync("/shop?availability=Available"));
+    }
+
     /// <summary>Fills and sends the /apply form for Bo Crafts.</summary>
     internal static async Task SubmitApplicationAsync(IRenderedComponent<PublicVendorApply> apply)
     {
