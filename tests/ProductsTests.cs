@@ -171,6 +171,10 @@ public sealed class ProductsTests : IDisposable
             catch (InvalidDataException) { return 0; }
         });
         Assert.Equal(bars, content);
+
+        // Thirty labels of 1 in with the default 0.10 in gap fill ten rows of three on one Letter page.
+        var thirty = await (await client.GetAsync($"/labels/pdf?ids={items[0].Id}&copies={items[0].Id}%3D30&type=barcode")).Content.ReadAsByteArrayAsync();
+        Assert.Single(Regex.Matches(Encoding.Latin1.GetString(thirty), @"/Type\s*/Page\b"));
     }
 
     [Fact]
