@@ -110,11 +110,11 @@ public class PublicWorkspaceResolver
         // that was given.
         if (string.IsNullOrWhiteSpace(workspaceSlug) || string.IsNullOrWhiteSpace(vendorSlug))
         {
-            var query = _httpContextAccessor.HttpContext?.Request;
-            if (query != null)
+            var request = _httpContextAccessor.HttpContext?.Request;
+            if (request != null)
             {
-                workspaceSlug ??= NormalizeSlug(query.Query["workspace"].ToString());
-                vendorSlug ??= NormalizeSlug(query.Query["vendor"].ToString());
+                workspaceSlug ??= NormalizeSlug(request.Query["workspace"].ToString());
+                vendorSlug ??= NormalizeSlug(request.Query["vendor"].ToString());
             }
         }
 

@@ -49,23 +49,23 @@
         startToInput: function (targetId) {
             var target = document.getElementById(targetId);
             if (!target) return;
-            var tmp = document.createElement("input");
-            tmp.type = "file";
-            tmp.accept = "image/*";
-            tmp.setAttribute("capture", "environment");
-            tmp.style.display = "none";
-            tmp.addEventListener("cancel", function () { tmp.remove(); });
-            tmp.addEventListener("change", function () {
-                var file = tmp.files && tmp.files[0];
-                tmp.remove();
+            var captureInput = document.createElement("input");
+            captureInput.type = "file";
+            captureInput.accept = "image/*";
+            captureInput.setAttribute("capture", "environment");
+            captureInput.style.display = "none";
+            captureInput.addEventListener("cancel", function () { captureInput.remove(); });
+            captureInput.addEventListener("change", function () {
+                var file = captureInput.files && captureInput.files[0];
+                captureInput.remove();
                 if (!file) return;
                 var dt = new DataTransfer();
                 dt.items.add(file);
                 target.files = dt.files;
                 target.dispatchEvent(new Event("change", { bubbles: true }));
             });
-            document.body.appendChild(tmp);
-            tmp.click();
+            document.body.appendChild(captureInput);
+            captureInput.click();
         }
     };
 })();

@@ -782,11 +782,11 @@ public partial class VendorPos : ComponentBase, IDisposable
             return;
         }
 
-        var vending = NewProductVendorItemNumber?.Trim();
+        var vendorItemNumber = NewProductVendorItemNumber?.Trim();
 
         // Only the length is checked on this path. Digits are enforced only when a barcode is
         // given.
-        if (!string.IsNullOrWhiteSpace(vending) && vending.Length != 3)
+        if (!string.IsNullOrWhiteSpace(vendorItemNumber) && vendorItemNumber.Length != 3)
         {
             VendorItemError = "Vendor item number must be 3 digits.";
             return;
@@ -794,7 +794,7 @@ public partial class VendorPos : ComponentBase, IDisposable
 
         // The lookup code is the location code followed by the optional three-character item
         // number. It is just the location code when no number is entered.
-        var tagInput = derived.LocationCode + (vending ?? "");
+        var tagInput = derived.LocationCode + (vendorItemNumber ?? "");
 
         // With no barcode, the item is added as a manual line keyed only by its lookup code, so
         // that code must not already be taken. Description and item number are not required on
