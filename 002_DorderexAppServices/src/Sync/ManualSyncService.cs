@@ -39,11 +39,9 @@ public sealed class ManualSyncService(
 
             // The response body is appended only when it has non-whitespace content, so an empty
             // error body does not leave a trailing space.
-            var detail = string.IsNullOrWhiteSpace(body)
+            return string.IsNullOrWhiteSpace(body)
                 ? $"Web sync ping failed at {pingUrl} with status code {(int)response.StatusCode}."
                 : $"Web sync ping failed at {pingUrl} with status code {(int)response.StatusCode}. {body}";
-
-            return detail;
         }
         catch (Exception ex)
         {

@@ -92,8 +92,7 @@ namespace Dorderex.UI.Layout.Public
             {
                 // Only digits are kept for the tel: link, so "(555) 123-4567" becomes
                 // "5551234567". Any other character, a leading plus included, is dropped.
-                var digits = new string((market?.Phone ?? "").Where(char.IsDigit).ToArray());
-                return digits;
+                return new string((market?.Phone ?? "").Where(char.IsDigit).ToArray());
             }
         }
 

@@ -39,7 +39,7 @@ public partial class Products
         // Picks the assignment active today: StartUtc on or before today and EndUtc null or not
         // yet past. A primary assignment wins over a non-primary one, then the latest start wins.
         // Null when the vendor has no active assignment.
-        var locationId = await db.VendorLocationAssignments
+        return await db.VendorLocationAssignments
             .AsNoTracking()
             .Where(x => x.WorkspaceId == workspaceId
                         && x.VendorId == vendorId
@@ -49,8 +49,6 @@ public partial class Products
             .ThenByDescending(x => x.StartUtc)
             .Select(x => (int?)x.LocationId)
             .FirstOrDefaultAsync();
-
-        return locationId;
     }
 
     // ---------------------------

@@ -647,13 +647,12 @@ public partial class Products
     AppDbContext db,
     Guid workspaceId)
     {
-        var gs1CompanyPrefix = workspaceId;
         var nextSeed = await InternalBarcodeGenerator.GetNextSeedAsync(
             db,
             workspaceId);
 
         return InternalBarcodeGenerator.Format(
-            gs1CompanyPrefix,
+            workspaceId,
             nextSeed);
     }
 

@@ -18,7 +18,7 @@ public partial class Products : ComponentBase
     /// Always at least one page, so an empty list still shows "page 1 of 1". At 25 per page, 60
     /// filtered items give 3 pages.
     /// </summary>
-    private int TotalPages => Math.Max(1, (int)Math.Ceiling(Filtered.Count / 25d));
+    private int TotalPages => Math.Max(1, (int)Math.Ceiling(Filtered.Count / (double)PageSize));
     private string LabelPrintTypeQueryValue =>
     SelectedLabelPrintType == LabelPrintType.Qr ? "qr" : "barcode";
 
