@@ -655,7 +655,7 @@ public partial class VendorProducts:ComponentBase
 
         foreach (var product in products)
         {
-            recalProductPrice(product);
+            RecalculateProductPrice(product);
 
             updatedCount++;
         }
@@ -689,7 +689,7 @@ public partial class VendorProducts:ComponentBase
 
         foreach (var product in products)
         {
-            recalProductPrice(product);
+            RecalculateProductPrice(product);
 
             updatedCount++;
         }
@@ -724,7 +724,7 @@ public partial class VendorProducts:ComponentBase
 
         foreach (var product in products)
         {
-            recalProductPrice(product);
+            RecalculateProductPrice(product);
 
             updatedCount++;
         }
@@ -759,7 +759,7 @@ public partial class VendorProducts:ComponentBase
         foreach (var product in products)
         {
 
-            recalProductPrice(product);
+            RecalculateProductPrice(product);
 
             updatedCount++;
         }
@@ -776,7 +776,7 @@ public partial class VendorProducts:ComponentBase
     /// The system account reapplies the open pricing draft to each product. Every other user gets
     /// the tier and category restore instead, which saves the product on its own.
     /// </summary>
-    private void recalProductPrice(VendorProduct? product)
+    private void RecalculateProductPrice(VendorProduct? product)
     {
         if (string.Equals(
                 CurrentUserEmail,
@@ -834,40 +834,40 @@ public partial class VendorProducts:ComponentBase
 
             var costPerUnit = caseCost / sourceUnits;
 
-            int PriceTier = product.VendorPriceTierID;
+            int priceTierId = product.VendorPriceTierID;
 
-            int Cat = product.VendorCategoryID;
+            int categoryId = product.VendorCategoryID;
 
             // Any tier and category pair not listed keeps a multiplier of 0, so the unit price
             // becomes 0.
-            decimal profOrig = 0M;
+            decimal originalPriceMarkup = 0M;
 
-            if (PriceTier == 4 && Cat == 3019) { profOrig = (decimal)1.25; }
-            if (PriceTier == 4 && Cat == 3020) { profOrig = (decimal)1.30; }
-            if (PriceTier == 1 && Cat == 3019) { profOrig = (decimal)1.25; }
-            if (PriceTier == 1 && Cat == 3020) { profOrig = (decimal)1.30; }
-            if (PriceTier == 2 && Cat == 3019) { profOrig = (decimal)1.30; }
-            if (PriceTier == 2 && Cat == 3020) { profOrig = (decimal)1.35; }
-            if (PriceTier == 3 && Cat == 3019) { profOrig = (decimal)1.35; }
-            if (PriceTier == 3 && Cat == 3020) { profOrig = (decimal)1.40; }
-            if (PriceTier == 5 && Cat == 3019) { profOrig = (decimal)1.40; }
-            if (PriceTier == 5 && Cat == 3020) { profOrig = (decimal)1.45; }
-            if (PriceTier == 6 && Cat == 3019) { profOrig = (decimal)1.45; }
-            if (PriceTier == 6 && Cat == 3020) { profOrig = (decimal)1.50; }
-            if (PriceTier == 7 && Cat == 3019) { profOrig = (decimal)1.50; }
-            if (PriceTier == 7 && Cat == 3020) { profOrig = (decimal)1.55; }
-            if (PriceTier == 8 && Cat == 3019) { profOrig = (decimal)1.55; }
-            if (PriceTier == 8 && Cat == 3020) { profOrig = (decimal)1.60; }
+            if (priceTierId == 4 && categoryId == 3019) { originalPriceMarkup = 1.25m; }
+            if (priceTierId == 4 && categoryId == 3020) { originalPriceMarkup = 1.30m; }
+            if (priceTierId == 1 && categoryId == 3019) { originalPriceMarkup = 1.25m; }
+            if (priceTierId == 1 && categoryId == 3020) { originalPriceMarkup = 1.30m; }
+            if (priceTierId == 2 && categoryId == 3019) { originalPriceMarkup = 1.30m; }
+            if (priceTierId == 2 && categoryId == 3020) { originalPriceMarkup = 1.35m; }
+            if (priceTierId == 3 && categoryId == 3019) { originalPriceMarkup = 1.35m; }
+            if (priceTierId == 3 && categoryId == 3020) { originalPriceMarkup = 1.40m; }
+            if (priceTierId == 5 && categoryId == 3019) { originalPriceMarkup = 1.40m; }
+            if (priceTierId == 5 && categoryId == 3020) { originalPriceMarkup = 1.45m; }
+            if (priceTierId == 6 && categoryId == 3019) { originalPriceMarkup = 1.45m; }
+            if (priceTierId == 6 && categoryId == 3020) { originalPriceMarkup = 1.50m; }
+            if (priceTierId == 7 && categoryId == 3019) { originalPriceMarkup = 1.50m; }
+            if (priceTierId == 7 && categoryId == 3020) { originalPriceMarkup = 1.55m; }
+            if (priceTierId == 8 && categoryId == 3019) { originalPriceMarkup = 1.55m; }
+            if (priceTierId == 8 && categoryId == 3020) { originalPriceMarkup = 1.60m; }
 
             // A brand containing "sol house", in any case, overrides the tier and category
             // multiplier with 1.25, even when no pair matched.
             if (!string.IsNullOrWhiteSpace(product.Brand) &&
                 product.Brand.ToLower().Contains("sol house"))
             {
-                profOrig = (decimal)1.25;
+                originalPriceMarkup = 1.25m;
             }
 
-            var priceUnit = costPerUnit * profOrig;
+            var priceUnit = costPerUnit * originalPriceMarkup;
 
             product.UnitPrice = priceUnit;
 
