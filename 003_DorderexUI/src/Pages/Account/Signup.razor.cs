@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Antiforgery;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.WebUtilities;
@@ -17,6 +18,7 @@ namespace Dorderex.UI.Pages.Account
 
         [Inject] private IAntiforgery Antiforgery { get; set; } = default!;
         [Inject] private IHttpContextAccessor HttpContextAccessor { get; set; } = default!;
+        [Inject] private AntiforgeryStateProvider AntiforgeryState { get; set; } = default!;
         [Inject] private NavigationManager Nav { get; set; } = default!;
 
         private string? _error;
@@ -131,8 +133,8 @@ namespace Dorderex.UI.Pages.Account
                 _model.Email = qEmail.ToString().Trim();
 
             // The request token comes from the current HttpContext, which exists only during the
-            // prerender request; under an interactive circuit it can be null, leaving the token
-            // empty.
+            // prerender request; under an interactive circuit it can be null, and the token
+            // persisted during prerendering is used.
             if (string.IsNullOrWhiteSpace(_antiToken))
             {
                 var http = HttpContextAccessor.HttpContext;
@@ -140,6 +142,10 @@ namespace Dorderex.UI.Pages.Account
                 {
                     var tokens = Antiforgery.GetAndStoreTokens(http);
                     _antiToken = tokens.RequestToken ?? "";
+                }
+                else
+                {
+                    _antiToken = AntiforgeryState.GetAntiforgeryToken()?.Value ?? "";
                 }
             }
 
