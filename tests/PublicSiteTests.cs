@@ -72,6 +72,8 @@ public sealed class PublicSiteTests(WebAppFactory f) : IClassFixture<WebAppFacto
     public async Task Every_public_page_renders_on_the_market_host()
     {
         var (_, mug, _) = await SeedAsync("pages");
+        await using (var db = Db())
+            await db.Products.Where(p => p.Id == mug.Id).ExecuteUpdateAsync(s => s.SetProperty(p => p.YouTubeUrl, "ftp://media.pages.test/youtube.com/embed/mug"));
         var c = Client("pages.localhost");
         foreach (var path in new[] { "/", "/public-home", "/vendors", "/vendors/ann", "/map", "/map/pages", "/events", "/newsletter", "/apply", "/shop",
                      $"/shop/product/{mug.Id}", "/shop/product/mug", "/shop/cart", "/shop/checkout/success", "/lookup", "/owner-login", "/owner-forgot" })
@@ -80,6 +82,7 @@ public sealed class PublicSiteTests(WebAppFactory f) : IClassFixture<WebAppFacto
             Assert.True(res.StatusCode == HttpStatusCode.OK, $"{path}: {(int)res.StatusCode}");
         }
         Assert.Contains("Mug", await c.GetStringAsync($"/vendors/{mug.VendorId}"));
+        Assert.DoesNotContain("<iframe", await c.GetStringAsync($"/shop/product/{mug.Id}"));
     }
 
     [Fact]

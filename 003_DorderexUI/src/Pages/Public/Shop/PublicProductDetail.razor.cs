@@ -360,17 +360,17 @@ namespace Dorderex.UI.Pages.Public.Shop
 
             url = url.Trim();
 
-            if (url.Contains("youtube.com/embed/", StringComparison.OrdinalIgnoreCase))
-                return url;
-
-            if (url.Contains("player.vimeo.com/video/", StringComparison.OrdinalIgnoreCase))
-                return url;
-
             if (!Uri.TryCreate(url, UriKind.Absolute, out var uri))
                 return null;
 
             if (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
                 return null;
+
+            if (url.Contains("youtube.com/embed/", StringComparison.OrdinalIgnoreCase))
+                return url;
+
+            if (url.Contains("player.vimeo.com/video/", StringComparison.OrdinalIgnoreCase))
+                return url;
 
             string? videoId = null;
 
