@@ -70,6 +70,7 @@ public sealed class WebTests(WebAppFactory f) : IClassFixture<WebAppFactory>
         Assert.Equal("/dorderex-admin", await LoginAsync(admin, support.Email));
         Assert.Contains("Total Customers", await admin.GetStringAsync("/dorderex-admin"));
         Assert.Contains("Market growth", await admin.GetStringAsync($"/dorderex-admin/customer/{user.WorkspaceId}"));
+        Assert.DoesNotContain("Accounts tied to workspace", await admin.GetStringAsync($"/dorderex-admin/customer/{Guid.NewGuid()}"));
     }
 
     [Fact]

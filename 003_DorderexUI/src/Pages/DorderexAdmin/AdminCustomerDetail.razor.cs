@@ -183,7 +183,8 @@ namespace Dorderex.UI.Pages.DorderexAdmin
                 builder.AddContent(18, SuccessMessage);
                 builder.CloseElement();
             }
-            else
+
+            if (!IsLoading && string.IsNullOrWhiteSpace(Error))
             {
                 builder.OpenElement(20, "div");
                 builder.AddAttribute(21, "class", "sx-stat-grid");
