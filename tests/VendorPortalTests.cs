@@ -207,12 +207,14 @@ public sealed class VendorPortalTests : IDisposable
     public async Task The_vendors_payout_list_shows_the_owners_statement()
     {
         var (ws, ann, _) = await SeedAsync();
-        var id = await Get<VendorPayoutStatementService>().GenerateDraftAsync(ws, ann.Id, DateTime.UtcNow.AddDays(-7), DateTime.UtcNow, "owner");
+        var ids = await Task.WhenAll(Enumerable.Range(0, 3).Select(_ => Task.Run(() => Get<VendorPayoutStatementService>().GenerateDraftAsync(ws, ann.Id, DateTime.UtcNow.AddDays(-7), DateTime.UtcNow, "owner"))));
         var (client, _, _) = await AcceptInviteAsync(ann);
 
         var html = await client.GetStringAsync("/vendor/payouts");
 
         await using var db = Db();
-        Assert.Contains((await db.VendorPayoutStatements.SingleAsync(s => s.Id == id)).StatementNumber, html);
+        var numbers = await db.VendorPayoutStatements.Where(s => ids.Contains(s.Id)).Select(s => s.StatementNumber).ToListAsync();
+        Assert.Equal(3, numbers.Distinct().Count());
+        Assert.All(numbers, n => Assert.Contains(n, html));
     }
 }

@@ -63,6 +63,9 @@ public sealed class VendorPayoutStatementService
                 x.EffectiveDateUtc < toUtcExclusive)
             .ToListAsync(cancellationToken);
 
+        // The number is counted and the statement inserted in one transaction. On SQLite it takes
+        // the write lock first, so two drafts generated at once do not take the same number.
+        await using var transaction = await db.Database.BeginTransactionAsync(cancellationToken);
         var statement = new VendorPayoutStatement
         {
             WorkspaceId = workspaceId,
@@ -147,6 +150,7 @@ public sealed class VendorPayoutStatementService
 
         db.VendorPayoutStatements.Add(statement);
         await db.SaveChangesAsync(cancellationToken);
+        await transaction.CommitAsync(cancellationToken);
 
         // The id is available only after SaveChangesAsync has written the row.
         return statement.Id;
