@@ -1,5 +1,6 @@
 using System.Security.Claims;
 using System.Text.RegularExpressions;
+using Bunit;
 using Dorderex.App.Services;
 using Dorderex.Core.Services;
 using Dorderex.Data;
@@ -101,6 +102,30 @@ public sealed class AccountTests(LocalAppFactory app) : IClassFixture<LocalAppFa
         var c = Client();
         await PostAsync(c, "/login", "/auth/login", "email", user.Email, "password", "password1");
         Assert.Equal("http://localhost/owner/dashboard", (await c.GetAsync("/onboarding")).Headers.Location?.OriginalString);
+    }
+
+    [Fact]
+    public async Task Changing_the_password_on_the_account_page_reissues_the_sign_in_cookie()
+    {
+        using var scope = app.Services.CreateScope();
+        var ws = await scope.ServiceProvider.GetRequiredService<WorkspaceProvisioningService>().CreateWorkspaceShellAsync("Key Shop", "");
+        var user = new ApplicationUser { UserName = "key@keyshop.com", Email = "key@keyshop.com", WorkspaceId = ws };
+        await scope.ServiceProvider.GetRequiredService<UserManager<ApplicationUser>>().CreateAsync(user, "password1");
+        var c = Client();
+        await PostAsync(c, "/login", "/auth/login", "email", user.Email, "password", "password1");
+
+        using var ctx = SlipTests.As(app.Services.CreateScope().ServiceProvider, user, "Admin", "/account", out _);
+        var page = ctx.Render<Dorderex.UI.Pages.Account.Account>();
+        AngleSharp.Dom.IElement Card() => page.FindAll(".ac-card").First(x => x.TextContent.Contains("Change Password"));
+        page.WaitForAssertion(() => Card());
+        string[] typed = ["password1", "password2", "password2"];
+        for (var i = 0; i < 3; i++) Card().QuerySelectorAll("input")[i].Change(typed[i]);
+        await Card().QuerySelector("form")!.SubmitAsync();
+        page.WaitForAssertion(() => Assert.Contains("Password updated.", page.Markup));
+
+        Assert.Equal("/auth/refresh-signin", ctx.JSInterop.VerifyInvoke("fetch").Arguments[0]);
+        var refreshed = await c.PostAsync("/auth/refresh-signin", null);
+        Assert.Contains(refreshed.Headers.GetValues("Set-Cookie"), x => x.StartsWith(".AspNetCore.Identity.Application="));
     }
 
     [Fact]

@@ -992,6 +992,11 @@ public class Account : ComponentBase
                 return;
             }
 
+            // Changing the password updates the security stamp. Refreshing the sign-in reissues
+            // the cookie so the current session stays valid, as the help text promises; the circuit
+            // has no response to carry a cookie, so the browser asks for it.
+            await JS.InvokeVoidAsync("fetch", "/auth/refresh-signin", new { method = "POST" });
+
             // ResetPasswordForm sets a "cleared" toast. The next line overwrites it, so the user
             // only sees the success message.
             ResetPasswordForm();

@@ -1011,6 +1011,19 @@ public sealed class AuthController : Controller
         return Ok();
     }
 
+    [HttpPost("/auth/refresh-signin")]
+    public async Task<IActionResult> RefreshSignIn()
+    {
+        // Reissues the cookie of the signed-in user with the stored security stamp, for pages that
+        // change it inside a circuit (the account page's password change).
+        var user = await _users.GetUserAsync(User);
+        if (user is null)
+            return Unauthorized();
+
+        await _signIn.RefreshSignInAsync(user);
+        return Ok();
+    }
+
     [HttpGet("/auth/ping")]
     public IActionResult Ping()
     {
