@@ -111,6 +111,9 @@ public sealed class ProductsTests : IDisposable
         cut.FindAll("select").First(x => x.QuerySelector("option[value=false]") != null).Change("false");
         cut.FindAll("button").First(b => b.TextContent.Trim() == "Add Product").Click();
         cut.WaitForAssertion(() => Assert.Contains("Product added. Barcode: SLX-", cut.Find(".lk-message").TextContent));
+        cut.Find("input[step='0.01']").Input("-1");
+        cut.Find("input[step='0.01']").KeyDown(new KeyboardEventArgs { Key = "Enter" });
+        cut.WaitForAssertion(() => Assert.Contains("Price cannot be negative.", cut.Find(".lk-message").TextContent));
         cut.Find("input[step='0.01']").Input("7.25");
         cut.Find("input[step='0.01']").KeyDown(new KeyboardEventArgs { Key = "Enter" });
         cut.WaitForAssertion(() => Assert.Contains("Product updated.", cut.Find(".lk-message").TextContent));

@@ -1356,14 +1356,17 @@ public class ProductsLookup : ComponentBase, IDisposable
     }
 
     /// <summary>
-    /// Enter in the price field saves, then clears the result and refocuses search. The clearing
-    /// here runs whatever the save reported.
+    /// Enter in the price field saves, then clears the result and refocuses search. A failed save
+    /// keeps the form (EditModel) and its pending photo, so the user can correct and retry.
     /// </summary>
     private async Task HandlePriceKeyDown(KeyboardEventArgs e)
     {
         if (e.Key == "Enter")
         {
             await SaveExistingProductAsync();
+
+            if (EditModel is not null)
+                return;
 
             Search = "";
             EditModel = null;
