@@ -39,9 +39,13 @@ namespace Dorderex.UI.Pages.Owner.Pages
             if (CartLinesAll.Count > 0)
                 return;
 
-            // Math.Max keeps the default rate at zero or above. With a literal of 8 it always
-            // yields 8.
-            var defaultTax = Math.Max(0m, 8m);
+            // The default is the rate stored for the workspace (or the first BusinessSettings row),
+            // 8 when there is none; Math.Max keeps it at zero or above.
+            await using var taxDb = await _dbFactory.CreateDbContextAsync();
+            var storedTax = _effectiveWorkspaceId.HasValue
+                ? await taxDb.Set<WorkspaceSetting>().Where(x => x.WorkspaceId == _effectiveWorkspaceId.Value).Select(x => (decimal?)x.TaxRate).FirstOrDefaultAsync()
+                : await taxDb.Set<BusinessSettings>().Select(x => (decimal?)x.TaxRate).FirstOrDefaultAsync();
+            var defaultTax = Math.Max(0m, storedTax ?? 8m);
 
             var cart = await _cartService.BuildForCurrentUserAsync(null);
             cart.TaxRate = defaultTax;
@@ -777,11 +781,12 @@ namespace Dorderex.UI.Pages.Owner.Pages
 
             var db = await _dbFactory.CreateDbContextAsync();
 
-            // The active global promotion with the largest DiscountValue is chosen. Its date
-            // window is checked against the current UTC time.
+            // The sale's workspace's active global promotion with the largest DiscountValue is
+            // chosen. Its date window is checked against the current UTC time.
             var promotion = await db.DiscountPromotions
                 .AsNoTracking()
                 .Where(x =>
+                    x.WorkspaceId == businessContext.WorkspaceId &&
                     x.IsActive &&
                     x.IsGloballyDiscounted &&
                     x.StartDate <= DateTime.UtcNow &&
