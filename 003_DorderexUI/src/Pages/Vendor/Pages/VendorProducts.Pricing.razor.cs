@@ -655,7 +655,7 @@ public partial class VendorProducts:ComponentBase
 
         foreach (var product in products)
         {
-            RecalculateProductPrice(product);
+            await RecalculateProductPrice(product);
 
             updatedCount++;
         }
@@ -689,7 +689,7 @@ public partial class VendorProducts:ComponentBase
 
         foreach (var product in products)
         {
-            RecalculateProductPrice(product);
+            await RecalculateProductPrice(product);
 
             updatedCount++;
         }
@@ -724,7 +724,7 @@ public partial class VendorProducts:ComponentBase
 
         foreach (var product in products)
         {
-            RecalculateProductPrice(product);
+            await RecalculateProductPrice(product);
 
             updatedCount++;
         }
@@ -759,7 +759,7 @@ public partial class VendorProducts:ComponentBase
         foreach (var product in products)
         {
 
-            RecalculateProductPrice(product);
+            await RecalculateProductPrice(product);
 
             updatedCount++;
         }
@@ -776,7 +776,7 @@ public partial class VendorProducts:ComponentBase
     /// The system account reapplies the open pricing draft to each product. Every other user gets
     /// the tier and category restore instead, which saves the product on its own.
     /// </summary>
-    private void RecalculateProductPrice(VendorProduct? product)
+    private async Task RecalculateProductPrice(VendorProduct? product)
     {
         if (string.Equals(
                 CurrentUserEmail,
@@ -793,7 +793,7 @@ public partial class VendorProducts:ComponentBase
         }
         else
         {
-            RestoreOriginalPricing(product);
+            await RestoreOriginalPricing(product);
         }
     }
     private async Task RestoreOriginalPricingClick()
@@ -810,7 +810,7 @@ public partial class VendorProducts:ComponentBase
         }
 
         var detailId = productDetail?.VendorProductID;
-        RestoreOriginalPricing(detailId is null ? null : await Db.VendorProducts.FirstOrDefaultAsync(p => p.VendorProductID == detailId));
+        await RestoreOriginalPricing(detailId is null ? null : await Db.VendorProducts.FirstOrDefaultAsync(p => p.VendorProductID == detailId));
     }
 
     /// <summary>
@@ -819,7 +819,7 @@ public partial class VendorProducts:ComponentBase
     /// gives 2 per unit, and tier 2 in category 3019 gives 2 × 1.30 = 2.60. Errors are reported
     /// through an alert rather than rethrown.
     /// </summary>
-    private async void RestoreOriginalPricing(VendorProduct? product)
+    private async Task RestoreOriginalPricing(VendorProduct? product)
     {
         if (product is null)
             return;
