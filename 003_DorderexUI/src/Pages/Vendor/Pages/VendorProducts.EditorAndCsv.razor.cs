@@ -858,7 +858,7 @@ namespace Dorderex.UI.Pages.Vendor.Pages
         // ----------------------------
         // CSV
         // ----------------------------
-        private void DownloadCsvTemplate()
+        private async Task DownloadCsvTemplate()
         {
             var csv =
                 "name,barcode,price,category,on_hand,subcategory,description,youtube_url\r\n" +
@@ -866,10 +866,10 @@ namespace Dorderex.UI.Pages.Vendor.Pages
                 "Unscented All-Natural Deodorant Tallow,012345678905,10.99,Beauty & Skincare,14,Body Care,New item,https://vimeo.com/123456789\r\n" +
                 "French Twist Claw Clip – Goliath,,6.00,Accessories,30,Accessories,Hair clip,\r\n";
 
-            // The template is UTF-8 encoded and then base64 encoded into a data URL, so characters
-            // such as the en dash in the third row survive the download.
+            // The template is UTF-8 encoded and then base64 encoded for the download helper, so
+            // characters such as the en dash in the third row survive the download.
             var safe = (Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(csv)) ?? "");
-            Nav.NavigateTo("data:text/plain;charset=utf-8;base64," + safe, forceLoad: true);
+            await JS.InvokeVoidAsync("stDownload", "vendor-products-template.csv", "text/csv;charset=utf-8", safe);
         }
 
         private async Task OnFileSelected(InputFileChangeEventArgs e)
